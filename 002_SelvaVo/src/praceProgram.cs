@@ -17,7 +17,7 @@ namespace SelvaVo
     /// Runs one upload and writes the gateway reply to odp.txt in the temp folder, where the app
     /// reads it.
     /// </summary>
-    class praceProgram
+    public class praceProgram
     {
         /// <summary>
         /// Exit code 0 means odp.txt was written. Any exception gives 1, including a null result
@@ -492,7 +492,7 @@ namespace SelvaVo
         }
 
         //Procedura wykorzystywana do kodowania i wyslania dokumentu do Ministerstwa Finansow
-        static string PostXMLData2(string destinationUrl, string requestXmlFile)
+        public static string PostXMLData2(string destinationUrl, string requestXmlFile)
         {
             // This setting applies to the whole process, not just this request.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;

@@ -1,0 +1,79 @@
+using System.IO;
+using System.Net;
+using System.Security.Cryptography.Xml;
+using System.Text;
+using System.Threading.Tasks;
+using System.Xml;
+using SelvaVo;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class SelvaVoTests
+    {
+        [Fact]
+        public void XadesSignatureOfInitUploadVerifies()
+        {
+            XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+            doc.Load("V7MInitUploadPatern.xml");
+            string signed = praceProgram.SignXmlWithCertificateXADES(doc, TestCertificate.Create());
+
+            XmlDocument received = new XmlDocument { PreserveWhitespace = true };
+            received.LoadXml(signed);
+            SignedXml check = new SignedXml(received);
+            check.LoadXml((XmlElement)received.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+            Assert.True(check.CheckSignature());
+            Assert.Equal(2, check.SignedInfo.References.Count);
+            Assert.Equal("#signId", received.GetElementsByTagName("QualifyingProperties", "http://uri.etsi.org/01903/v1.3.2#")[0].Attributes["Target"].Value);
+
+            received.GetElementsByTagName("EncryptionKey")[0].InnerText = "zmieniony";
+            Assert.False(check.CheckSignature());
+        }
+
+        [Theory]
+        [InlineData("InitUploadPatern.xml")]
+        [InlineData("V7MInitUploadPatern.xml")]
+        [InlineData("V7KInitUploadPatern.xml")]
+        public void TemplatesHoldWhatCreateJpkFills(string template)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(template);
+            Assert.Single(doc.GetElementsByTagName("EncryptionKey"));
+            Assert.Equal("SHA-256", ((XmlElement)doc.GetElementsByTagName("HashValue")[0]).GetAttribute("algorithm"));
+            Assert.Equal("MD5", ((XmlElement)doc.GetElementsByTagName("HashValue")[1]).GetAttribute("algorithm"));
+            Assert.Single(doc.GetElementsByTagName("IV"));
+            Assert.NotEmpty(doc.GetElementsByTagName("ContentLength"));
+            Assert.Equal(2, doc.GetElementsByTagName("FormCode")[0].Attributes.Count);
+        }
+
+        [Theory]
+        [InlineData(200, "{\"ReferenceNumber\":\"abc\"}")]
+        [InlineData(400, "{\"Code\":120,\"Message\":\"Błąd\"}")]
+        public async Task PostXmlData2ReturnsTheGatewayAnswerOrItsErrorBody(int status, string answer)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:18443/");
+            listener.Start();
+            string posted = null;
+            Task server = Task.Run(() =>
+            {
+                HttpListenerContext context = listener.GetContext();
+                posted = new StreamReader(context.Request.InputStream).ReadToEnd();
+                byte[] body = Encoding.UTF8.GetBytes(answer);
+                context.Response.StatusCode = status;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            });
+            try
+            {
+                Assert.Equal(answer, praceProgram.PostXMLData2("http://127.0.0.1:18443/api/Storage/InitUploadSigned", "<InitUpload>ż</InitUpload>"));
+                await server;
+                Assert.Equal("<InitUpload>ż</InitUpload>", posted);
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+    }
+}
