@@ -677,13 +677,13 @@ namespace RSV232
                 mySerialPort.Handshake = Handshake.None;
                 mySerialPort.WriteTimeout = 2000;
                 mySerialPort.ReadTimeout = 500;
-                mySerialPort.DiscardNull = true;
+                if (Type.GetType("Mono.Runtime") == null) mySerialPort.DiscardNull = true; //Mono nie obsługuje DiscardNull (NotImplementedException)
                 mySerialPort.DtrEnable = true;
                 mySerialPort.RtsEnable = true;
                 var win1250 = new MazoviaEncoding();
                 try
                 {
-                    mySerialPort.DiscardNull = true;
+                    if (Type.GetType("Mono.Runtime") == null) mySerialPort.DiscardNull = true; //Mono nie obsługuje DiscardNull (NotImplementedException)
                     mySerialPort.Open();
                     comOpen = mySerialPort.IsOpen;
                     comboBox1.Text = lastPort;
@@ -737,6 +737,7 @@ namespace RSV232
 
             appServer.Stop();
             appServer.Setup(2013);
+            appServer.NewMessageReceived += new SessionHandler<WebSocketSession, string>(appServer_NewMessageReceived);
             appServer.Start();
             porttext.Text = Settings.Default["ServerPort"].ToString();
 

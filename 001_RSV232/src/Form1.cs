@@ -25,6 +25,10 @@ using System.Data.SqlClient;
 using System.Collections;
 using System.Numerics;
 using System.IO.MemoryMappedFiles;
+using System.IO.Ports;
+using System.Threading;
+using RSV232.Properties;
+using SuperWebSocket;
 
 namespace RSV232
 {
@@ -154,7 +158,7 @@ namespace RSV232
 
                     AddLogDoPliku(DateTime.Now.ToString(), "JPK - wykonanie SignXmlWithCertificateXADES()");
 
-                    string signedXmldata = SignXmlWithCertificateXADES(xmldoc, certyfikatPodpisu);
+                    string signedXmldata = SelvaVo.praceProgram.SignXmlWithCertificateXADES(xmldoc, certyfikatPodpisu);
                     if (signedXmldata == null)
                     {
                         deleteFiles("jpk");
@@ -174,12 +178,12 @@ namespace RSV232
 
                     try
                     {
-                        encryptedSignedXml_base64 = PostXMLData2(initUploadUrl, signedXmldata);
+                        encryptedSignedXml_base64 = SelvaVo.praceProgram.PostXMLData2(initUploadUrl, signedXmldata);
                     }
                     catch(Exception ex)
                     {
                         AddLogDoPliku(DateTime.Now.ToString(), "Błąd bramki. " + ex.ToString());
-                        return new string[] { "Błąd bramki" + ex.ToString() };
+                        encryptedSignedXml_base64 = "Błąd bramki" + ex.ToString();
                     }
                 }
             }
@@ -838,6 +842,338 @@ namespace RSV232
             File.Delete(tempFilePath + "deklaracjasigned.txt");
             return new string[] { "send", odpInStr };
         }//getOldSignDekl
+
+        private SerialPort mySerialPort = new SerialPort { BaudRate = 9600, Parity = Parity.None, DataBits = 8, StopBits = StopBits.One, Handshake = Handshake.None, WriteTimeout = 2000, ReadTimeout = 500, DtrEnable = true, RtsEnable = true };
+        private Boolean comOpen = false;
+        private string buforDrukarki = "";
+        private int licznik_czesci = 0;
+        private string rodzaj = "";
+        private int dlugosc = 0;
+        private string czesci = "";
+        private WebSocketSession sessionBrowser;
+        private volatile Boolean sesja_terminal = false;
+        private X509Certificate2 certyfikatPodpisu;
+        private byte[] encryptedData;
+        private static AesCryptoServiceProvider aesEncryption = new AesCryptoServiceProvider { KeySize = 256, BlockSize = 128, Mode = CipherMode.CBC, Padding = PaddingMode.PKCS7 };
+        private const string JpkURLFinishUpload = "https://e-dokumenty.mf.gov.pl/api/Storage/FinishUpload";
+        private const string SignedXml_XmlDsigSHA256Url = "http://www.w3.org/2001/04/xmlenc#sha256";
+        private const string SignedXml_XmlDsigRSASHA256Url = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
+
+        //publiczny certyfikat bramki Ministerstwa Finansów
+        private X509Certificate2 certificate
+        {
+            get { return new X509Certificate2("PRODUKCJA3802d1e094e5d51c35e745f9a559eb5d.pem"); }
+        }
+
+        public Form1(bool ifTest)
+        {
+            InitializeComponent();
+            WersjaProgramu.Text = Version.curVersion;
+            chkStartUp.Checked = Settings.Default["StartApp"].ToString() == "true";
+            autoPrinter.Checked = Settings.Default["AutoConnect"].ToString() == "true";
+            foreach (Protocols p in Enum.GetValues(typeof(Protocols)))
+            {
+                drukarka.Items.Add(new Item(p.ToString(), convertProtocol(p)));
+                if (convertProtocol(p) == Settings.Default["Id"].ToString())
+                    drukarka.SelectedIndex = drukarka.Items.Count - 1;
+            }
+            HeaderButton(false);
+            sprawdzPorty();
+            SetWebSocketServer();
+
+            if (new Version().checkVersion() && MessageBox.Show("Dostępna jest nowa wersja programu AlnoDor: " + Version.newVersion + ". Czy chcesz ją teraz pobrać?", "AlnoDor", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
+            {
+                try
+                {
+                    Process.Start(Version.url);
+                }
+                catch (Exception ex)
+                {
+                    AddLogDoPliku(DateTime.Now.ToString(), "Nie można otworzyć " + Version.url + ": " + ex.Message);
+                }
+            }
+
+            //uruchomienie z autostartu (/t) - program startuje schowany w zasobniku
+            if (ifTest)
+            {
+                AlnoDor.Visible = true;
+                Shown += (s, e) => Hide();
+            }
+        }
+
+        //zapis do pliku logu %AppData%\RenririoPlus\log.txt
+        public static void AddLogDoPliku(string data, string text)
+        {
+            Directory.CreateDirectory(Environment.GetEnvironmentVariable("AppData") + @"\RenririoPlus");
+            SelvaVo.praceProgram.AddLogDoPliku(data, text);
+        }
+
+        //wpis w okienku logu, również z innych wątków
+        public void AddLog(string data, string text)
+        {
+            if (log.InvokeRequired)
+                Invoke(new SetTextCallback(DopiszLog), data + " " + text);
+            else
+                DopiszLog(data + " " + text);
+        }
+
+        private void DopiszLog(string text)
+        {
+            log.AppendText(text + Environment.NewLine);
+        }
+
+        private void add2Log(string message)
+        {
+            AddLogDoPliku(DateTime.Now.ToString(), "WebSocket - część wiadomości: " + message);
+        }
+
+        private void zakonczPopup()
+        {
+            WindowState = FormWindowState.Minimized;
+            Show();
+        }
+
+        //usuwa pliki tymczasowe poprzedniego podpisu: "jpk", "zus" lub "" (deklaracja, dokument)
+        private void deleteFiles(string rodzajPlikow)
+        {
+            string[] pliki;
+            if (rodzajPlikow == "jpk")
+                pliki = new string[] { "jpk.xml", "jpk.xml.zip", "jpk.xml.zip.aes", "InitUpload.xml", "InitUpload.xml.xades" };
+            else if (rodzajPlikow == "zus")
+                pliki = new string[] { "zus.xml", "zussigned.txt" };
+            else
+                pliki = new string[] { "deklaracjaxml.txt", "deklaracjasigned.txt", "doksigned.txt" };
+            foreach (string plik in pliki)
+                File.Delete(Path.GetTempPath() + plik);
+        }
+
+        //wybór certyfikatu do podpisu, null gdy użytkownik anulował
+        private X509Certificate2 sprawdzCertyfikat()
+        {
+            X509Store store = new X509Store();
+            store.Open(OpenFlags.ReadOnly);
+            X509Certificate2Collection collection = store.Certificates;
+            if (!checkboxCertyfikaty.Checked)
+            {
+                collection = store.Certificates.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.NonRepudiation, true);
+                collection.AddRange(store.Certificates.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.NonRepudiation, true));
+            }
+            store.Close();
+            Activate();
+            X509Certificate2Collection wybrane = X509Certificate2UI.SelectFromCollection(collection, "Proszę wybrać certyfikat do podpisu:", "", X509SelectionFlag.SingleSelection, Handle);
+            return wybrane.Count > 0 ? wybrane[0] : null;
+        }
+
+        //podpis deklaracji: XML-DSig otoczony (RSA-SHA256), certyfikat w KeyInfo
+        public string SignXmlWithCertificate(XmlDocument doc, X509Certificate2 cert, string context)
+        {
+            try
+            {
+                SignedXml signedXml = new SignedXml(doc);
+                signedXml.SigningKey = cert.PrivateKey;
+                signedXml.SignedInfo.SignatureMethod = SignedXml_XmlDsigRSASHA256Url;
+                Reference reference = new Reference("");
+                reference.DigestMethod = SignedXml_XmlDsigSHA256Url;
+                reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+                signedXml.AddReference(reference);
+                KeyInfo keyInfo = new KeyInfo();
+                keyInfo.AddClause(new KeyInfoX509Data(cert));
+                signedXml.KeyInfo = keyInfo;
+                signedXml.ComputeSignature();
+                doc.DocumentElement.AppendChild(doc.ImportNode(signedXml.GetXml(), true));
+                return doc.OuterXml;
+            }
+            catch (Exception ex)
+            {
+                AddLogDoPliku(DateTime.Now.ToString(), "Błąd podpisu (" + context + "): " + ex.ToString());
+                return null;
+            }
+        }
+
+        //wysyłka zaszyfrowanego pliku z folderu tymczasowego na adres z bramki
+        public void sendBlob(string url, string fileName, string blobType)
+        {
+            using (HttpClient client = new HttpClient())
+            {
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Put, url);
+                request.Content = new ByteArrayContent(File.ReadAllBytes(Path.GetTempPath() + fileName));
+                request.Headers.Add("x-ms-blob-type", blobType);
+                client.SendAsync(request).Result.EnsureSuccessStatusCode();
+            }
+        }
+
+        public string PostFinishUpload(string url, string referenceNumber, string blobName)
+        {
+            string json = JsonConvert.SerializeObject(new { ReferenceNumber = referenceNumber, AzureBlobNameList = new string[] { blobName } });
+            using (HttpClient client = new HttpClient())
+            {
+                string odp = client.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+                AddLogDoPliku(DateTime.Now.ToString(), "FinishUpload: " + odp);
+                return odp;
+            }
+        }
+
+        public string convertProtocol(Protocols p)
+        {
+            return ((int)p).ToString();
+        }
+
+        private void drukarka_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            Settings.Default["Id"] = ((Item)drukarka.SelectedItem).Value;
+            Settings.Default.Save();
+        }
+
+        private void connect_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                mySerialPort.PortName = comboBox1.Text;
+                if (Type.GetType("Mono.Runtime") == null) mySerialPort.DiscardNull = true;
+                mySerialPort.Open();
+                comOpen = mySerialPort.IsOpen;
+            }
+            catch (Exception ex)
+            {
+                comOpen = false;
+                status.Text = "Brak połączenia z wybranym portem";
+                MessageBox.Show("Wystąpił błąd otwarcia portu: " + ex.Message, "Błąd portu", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            Settings.Default["LastPrinter"] = comboBox1.Text;
+            Settings.Default.Save();
+            status.Text = "Podłączono do urządzenia.";
+            comboBox1.Enabled = false;
+            connect.Enabled = false;
+            disconnect.Enabled = true;
+            mySerialPort.Write("\u0007");
+            if (Settings.Default["ignoreErrors"].ToString() == "true") new InnovaDF1().InnovaDF1Write("3#e", mySerialPort, false);
+        }
+
+        private void disconnect_Click(object sender, EventArgs e)
+        {
+            mySerialPort.Close();
+            comOpen = false;
+            status.Text = "Rozłączono z urządzeniem.";
+            comboBox1.Enabled = true;
+            connect.Enabled = true;
+            disconnect.Enabled = false;
+        }
+
+        //Mono nie zgłasza SerialPort.DataReceived, więc odpowiedzi drukarki odczytuje timer
+        private void odczyt_Tick(object sender, EventArgs e)
+        {
+            if (comOpen && mySerialPort.IsOpen && mySerialPort.BytesToRead > 0)
+                odczytajDrukarke(mySerialPort.ReadExisting());
+        }
+
+        //dzieli odpowiedzi drukarki na bajty statusu, ramki Thermal (ESC P ... ESC \) i POSNET (STX ... ETX)
+        public void odczytajDrukarke(string dane)
+        {
+            buforDrukarki += dane;
+            FiscalPrinterLogger logger = new FiscalPrinterLogger(this);
+            while (buforDrukarki.Length > 0)
+            {
+                string koniec = buforDrukarki[0] == '\u001b' ? "\u001b\\" : buforDrukarki[0] == '\u0002' ? "\u0003" : "";
+                int i = koniec == "" ? 0 : buforDrukarki.IndexOf(koniec, 1);
+                if (i < 0)
+                    return;
+                string odp = buforDrukarki.Substring(0, koniec == "" ? 1 : i + koniec.Length);
+                buforDrukarki = buforDrukarki.Substring(odp.Length);
+                AddLogDoPliku(DateTime.Now.ToString(), "Drukarka: " + odp);
+                if (koniec == "")
+                    logger.CheckLog(Convert.ToString(odp[0], 2).PadLeft(8, '0').ToCharArray());
+                else if (koniec == "\u0003" && !odp.Contains("vatget"))
+                    logger.CheckLogPosnet(odp);
+                else
+                {
+                    string[] pola = odp.Split('/');
+                    pola[0] = odp;
+                    logger.CheckLog2(pola);
+                }
+            }
+        }
+
+        //paragon ze strony: pierwsza linia "suma|wpłata|", kolejne "nazwa;ilość;stawka;cena;wartość;rabat"
+        public string wydrukuj_paragon(string message)
+        {
+            if (comOpen == false)
+                return "ERR|Program AlnoDor nie jest połączony z drukarką";
+            string[] linie = message.Replace("\r", "").Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string typ;
+            switch ((Protocols)Int32.Parse(Settings.Default["Id"].ToString()))
+            {
+                case Protocols.POSNET:
+                case Protocols.POSPAY:
+                    typ = "POSNET";
+                    break;
+                case Protocols.ELAZAB_ZETA:
+                case Protocols.ELAZAB_MERA:
+                    typ = "ELZAB";
+                    break;
+                case Protocols.NOVITUS:
+                    typ = "NOVITUS";
+                    break;
+                case Protocols.NOVITUS_BONO:
+                    typ = "NOVITUS_BONO";
+                    break;
+                default:
+                    typ = "THERMAL";
+                    break;
+            }
+            try
+            {
+                return new InnovaDF1().drukujParagon(typ, "0", "0", linie[0], linie.Skip(1).ToArray(), mySerialPort, Settings.Default["debugCheckbox"].ToString());
+            }
+            catch (Exception ex)
+            {
+                AddLogDoPliku(DateTime.Now.ToString(), "Błąd wydruku paragonu: " + ex.ToString());
+                return "ERR|" + ex.Message;
+            }
+        }
+
+        //połączenie z terminalem płatniczym; pierwsza wiadomość terminala otwiera sesję
+        public Boolean ConnectTerminal()
+        {
+            try
+            {
+                if (socketServer != null)
+                    socketServer.Close();
+                socketServer = new TcpClient(Settings.Default["TerminalAddress"].ToString(), Int32.Parse(Settings.Default["TerminalPort"].ToString()));
+                new Thread(czytajTerminal) { IsBackground = true }.Start(socketServer);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                AddLogDoPliku(DateTime.Now.ToString(), "Brak połączenia z terminalem: " + ex.Message);
+                return false;
+            }
+        }
+
+        private void czytajTerminal(object klient)
+        {
+            try
+            {
+                StreamReader reader = new StreamReader(((TcpClient)klient).GetStream(), Encoding.UTF8);
+                sesja_terminal = reader.ReadLine() != null;
+                string linia;
+                while ((linia = reader.ReadLine()) != null)
+                {
+                    AddLogDoPliku(DateTime.Now.ToString(), "Terminal: " + linia);
+                    sessionBrowser.Send(linia);
+                }
+            }
+            catch (Exception ex)
+            {
+                AddLogDoPliku(DateTime.Now.ToString(), "Terminal rozłączony: " + ex.Message);
+            }
+        }
+
+        public void SendToTerminal(string dane)
+        {
+            byte[] bajty = Encoding.UTF8.GetBytes(dane + "\n");
+            socketServer.GetStream().Write(bajty, 0, bajty.Length);
+        }
 
     }//public partial class Form1 : Form
 }//namespace RSV232
