@@ -33,6 +33,25 @@ namespace RSV232
     }
     static class Program
     {
+        static FileStream blokada;
+
+        /// <summary>
+        /// Under Mono a named mutex is seen only inside its own process, so a lock on a file in
+        /// the temp folder tells a second process that AlnoDor is already running.
+        /// </summary>
+        static bool zablokujInstancje()
+        {
+            try
+            {
+                blokada = new FileStream(Path.Combine(Path.GetTempPath(), "AlnoDor.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                blokada.Lock(0, 1);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
 
         /// <summary>
         /// Punkt wejścia dla głównej aplikacji.
@@ -44,6 +63,8 @@ namespace RSV232
             // A named mutex owned from creation. isNew is false when another process already holds
             // the name, so a second launch shows an error and exits.
             Mutex mutex = new System.Threading.Mutex(true, "AlnoDor", out isNew);
+            if (isNew && Type.GetType("Mono.Runtime") != null)
+                isNew = zablokujInstancje();
 
             if (!isNew)
             {

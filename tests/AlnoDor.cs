@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using RSV232;
+using Xunit;
+
+namespace Security.Tests
+{
+    // One AlnoDor window for all tests: it holds the WebSocket server's port.
+    static class AlnoDor
+    {
+        public static readonly Form1 Form = new Form1(false);
+
+        public static string Text(string name)
+        {
+            return Form.Controls.Find(name, true)[0].Text;
+        }
+
+        public static bool Enabled(string name)
+        {
+            return Form.Controls.Find(name, true)[0].Enabled;
+        }
+
+        // Runs the action, closing the message boxes it shows; returns their texts.
+        public static string[] ClosingMessageBoxes(Action action)
+        {
+            var texts = new System.Collections.Generic.List<string>();
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList())
+                    {
+                        texts.Add(string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)) + " " + box.Text);
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return texts.ToArray();
+        }
+    }
+
+    [CollectionDefinition("AlnoDor", DisableParallelization = true)]
+    public class AlnoDorCollection { }
+}
