@@ -958,9 +958,9 @@ namespace RSV232
                 collection = store.Certificates.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.NonRepudiation, true);
                 collection.AddRange(store.Certificates.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.NonRepudiation, true));
             }
-            store.Close();
             Activate();
             X509Certificate2Collection wybrane = X509Certificate2UI.SelectFromCollection(collection, "Proszę wybrać certyfikat do podpisu:", "", X509SelectionFlag.SingleSelection, Handle);
+            store.Close();
             return wybrane.Count > 0 ? wybrane[0] : null;
         }
 

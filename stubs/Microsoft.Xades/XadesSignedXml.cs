@@ -2,7 +2,9 @@
 // SelvaVo call: AddXadesObject puts the QualifyingProperties into a ds:Object and adds the
 // reference to its SignedProperties as the second reference of SignedInfo.References.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography.Xml;
 using System.Xml;
 using Microsoft.Xades.Xml;
@@ -14,7 +16,45 @@ namespace Microsoft.Xades
         public const string XadesNamespaceUri = "http://uri.etsi.org/01903/v1.3.2#";
         private XmlElement signedProperties;
 
-        public XadesSignedXml(XmlDocument document) : base(document) { }
+        private readonly string baseUri;
+
+        public XadesSignedXml(XmlDocument document) : base(document)
+        {
+            baseUri = document.BaseURI;
+        }
+
+        public new void ComputeSignature()
+        {
+            ResolveExternalReferences();
+            base.ComputeSignature();
+        }
+
+        public new bool CheckSignature()
+        {
+            ResolveExternalReferences();
+            return base.CheckSignature();
+        }
+
+        // A reference to a file beside the document (detached signature) is digested from the
+        // file's bytes, as on .NET Framework; Mono's SignedXml does not resolve such URIs.
+        private void ResolveExternalReferences()
+        {
+            ArrayList references = new ArrayList(SignedInfo.References);
+            SignedInfo.References.Clear();
+            foreach (Reference reference in references)
+            {
+                if (string.IsNullOrEmpty(reference.Uri) || reference.Uri[0] == '#')
+                {
+                    AddReference(reference);
+                    continue;
+                }
+                Stream content = new MemoryStream(File.ReadAllBytes(new Uri(new Uri(baseUri), reference.Uri).LocalPath));
+                Reference file = new Reference(content) { Uri = reference.Uri, Id = reference.Id, Type = reference.Type, DigestMethod = reference.DigestMethod, DigestValue = reference.DigestValue };
+                foreach (Transform transform in reference.TransformChain)
+                    file.AddTransform(transform);
+                AddReference(file);
+            }
+        }
 
         public void AddXadesObject(XadesObject xadesObject)
         {
