@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using RSV232;
 using Xunit;
@@ -19,6 +20,13 @@ namespace Security.Tests
         public static bool Enabled(string name)
         {
             return Form.Controls.Find(name, true)[0].Enabled;
+        }
+
+        // What appServer_NewMessageReceived does once an answer is sent: the next document starts afresh.
+        public static void Sent()
+        {
+            typeof(Form1).GetField("czesci", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Form, "");
+            typeof(Form1).GetField("licznik_czesci", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Form, 0);
         }
 
         // Runs the action, closing the message boxes it shows; returns their texts.

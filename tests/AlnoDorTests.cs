@@ -25,6 +25,7 @@ namespace Security.Tests
             Assert.Null(form.receiveMessageRenririo("10"));
             Assert.Null(form.receiveMessageRenririo("12345"));
             string[] answer = form.receiveMessageRenririo("67890");
+            AlnoDor.Sent();
             Assert.Equal(new[] { "print", "1234567890" }, answer);
             // Without a printer the receipt is refused with an error answer.
             Assert.StartsWith("ERR|", form.wydrukuj_paragon(answer[1]));
