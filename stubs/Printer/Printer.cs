@@ -80,14 +80,7 @@ class Printer
 
     static string Crc(byte[] data)
     {
-        int crc = 0;
-        foreach (byte x in data)
-        {
-            crc ^= x << 8;
-            for (int i = 0; i < 8; i++)
-                crc = (crc & 0x8000) != 0 ? (crc << 1) ^ 0x1021 : crc << 1;
-        }
-        return (crc & 0xFFFF).ToString("X4");
+        return new RSV232.InnovaDF1().crc16(data);
     }
 
     static decimal Amount(string text)
