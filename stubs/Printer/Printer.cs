@@ -72,15 +72,12 @@ class Printer
         Send(mazovia.GetBytes(text));
     }
 
+    static readonly RSV232.InnovaDF1 innova = new RSV232.InnovaDF1();
+
+    // A POSNET answer is framed as AlnoDor frames its commands.
     static string Posnet(string text)
     {
-        byte[] body = mazovia.GetBytes(text);
-        return "\u0002" + text + "#" + Crc(body) + "\u0003";
-    }
-
-    static string Crc(byte[] data)
-    {
-        return new RSV232.InnovaDF1().crc16(data);
+        return mazovia.GetString(innova.ramkaPosnet(text));
     }
 
     static decimal Amount(string text)
@@ -101,7 +98,7 @@ class Printer
                 int hash = Array.LastIndexOf(frame, (byte)'#');
                 body = mazovia.GetString(frame, 1, hash - 1);
                 command = body.Split('\t')[0];
-                if (Encoding.ASCII.GetString(frame, hash + 1, frame.Length - hash - 2) != Crc(frame.Skip(1).Take(hash - 1).ToArray()))
+                if (Encoding.ASCII.GetString(frame, hash + 1, frame.Length - hash - 2) != innova.crc16(frame.Skip(1).Take(hash - 1).ToArray()))
                     throw new Refused(1, "zła suma CRC");
             }
             else
