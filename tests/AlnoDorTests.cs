@@ -57,6 +57,16 @@ namespace Security.Tests
         [Fact]
         public void StatusBytesAndErrorReportsReachTheLog()
         {
+            string bledy = System.IO.Path.Combine(Environment.GetEnvironmentVariable("AppData"), "RenririoPlus", "bledy.xml");
+            Func<int> rows = () =>
+            {
+                if (!System.IO.File.Exists(bledy))
+                    return 0;
+                System.Data.DataTable errors = new System.Data.DataTable();
+                errors.ReadXml(bledy);
+                return errors.Rows.Cast<System.Data.DataRow>().Count(r => (string)r["Numer"] == "12" && (string)r["Sekwencja"] == "08");
+            };
+            int before = rows();
             form.odczytajDrukarke("\u0074\u0002ERR\tec3\t#0000\u0003\u001bP0#Z$l07\u001b\\\u001bP12#Z$e08\u001b\\");
             string log = AlnoDor.Text("log");
             Assert.Contains("Sterownik drukarki został pomyślnie załadowany", log);
@@ -65,9 +75,7 @@ namespace Security.Tests
             Assert.Contains("Wystąpił błąd podczas ostatniej sekwencji", log);
             Assert.Contains("Sekwencja wykonana poprawnie", log);
             Assert.Contains("Numer ostatniego błędu: 12 Dla sekwencji: 08", log);
-            System.Data.DataTable errors = new System.Data.DataTable();
-            errors.ReadXml(System.IO.Path.Combine(Environment.GetEnvironmentVariable("AppData"), "RenririoPlus", "bledy.xml"));
-            Assert.Contains(errors.Rows.Cast<System.Data.DataRow>(), r => (string)r["Numer"] == "12" && (string)r["Sekwencja"] == "08");
+            Assert.Equal(before + 1, rows());
         }
 
         [Theory]

@@ -570,6 +570,7 @@ namespace RSV232
                     AlnoDor.BalloonTipTitle = "AlnoDor";
                     AlnoDor.BalloonTipIcon = System.Windows.Forms.ToolTipIcon.Info;
                     AlnoDor.BalloonTipText = "Program AlnoDor został zminimalizowany. Kliknij w ikonę aby przywrócić aplikację.";
+                    AlnoDor.Visible = true;
                     AlnoDor.ShowBalloonTip(500);
                     e.Cancel = true;
                 }
