@@ -104,12 +104,9 @@ class Printer
             else
             {
                 body = mazovia.GetString(frame, 2, frame.Length - 6);
-                int sum = 0xFF;
-                for (int i = 2; i < frame.Length - 4; i++)
-                    sum ^= frame[i];
                 int code = body.IndexOfAny(new[] { '$', '#' });
                 command = code >= 0 && code + 1 < body.Length ? body.Substring(code, 2) : "??";
-                if (Encoding.ASCII.GetString(frame, frame.Length - 4, 2) != sum.ToString("X2"))
+                if (!innova.ramkaThermal(body, true).SequenceEqual(frame))
                     throw new Refused(1, "zła suma kontrolna");
             }
             roll.WriteLine("<< " + (posnet ? body.Replace('\t', '|') : body.Replace('\r', '|')));
