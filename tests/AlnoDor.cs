@@ -29,8 +29,9 @@ namespace Security.Tests
             typeof(Form1).GetField("licznik_czesci", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Form, 0);
         }
 
-        // Runs the action, closing the message boxes it shows; returns their texts.
-        public static string[] ClosingMessageBoxes(Action action)
+        // Runs the action, closing the message boxes and dialogs it shows with the answer (in a list, the item
+        // that starts with choice); returns their texts.
+        public static string[] ClosingMessageBoxes(Action action, DialogResult answer = DialogResult.Cancel, string choice = null)
         {
             var texts = new System.Collections.Generic.List<string>();
             using (Timer timer = new Timer { Interval = 100 })
@@ -40,7 +41,11 @@ namespace Security.Tests
                     foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList())
                     {
                         texts.Add(string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)) + " " + box.Text);
-                        box.Close();
+                        if (choice != null)
+                            foreach (ListBox list in box.Controls.OfType<ListBox>())
+                                list.SelectedIndex = list.FindString(choice);
+                        if (box.Modal)
+                            box.DialogResult = answer;
                     }
                 };
                 timer.Start();

@@ -1,6 +1,10 @@
 using System;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using RSV232;
+using RSV232.Properties;
+using WebSocketSharp;
 using Xunit;
 
 namespace Security.Tests
@@ -14,6 +18,37 @@ namespace Security.Tests
         public void GetVersionAnswersTheVersionLabel()
         {
             Assert.Equal(new[] { "send", "v2.22.02.16 (2022.02)" }, form.receiveMessageRenririo("getVersion"));
+        }
+
+        [Fact]
+        public void WebSocketServerListensOnTheConfiguredPort()
+        {
+            Settings.Default["ServerPort"] = "2014";
+            Form1 second;
+            try
+            {
+                second = new Form1(false);
+            }
+            finally
+            {
+                Settings.Default["ServerPort"] = "2013";
+                Settings.Default.Save();
+            }
+            second.Show();
+            string reply = null;
+            using (second)
+            using (WebSocket socket = new WebSocket("ws://127.0.0.1:2014/"))
+            {
+                socket.OnMessage += (s, e) => reply = e.Data;
+                socket.Connect();
+                socket.Send("getVersion");
+                for (int i = 0; i < 100 && reply == null; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(50);
+                }
+            }
+            Assert.Equal("v2.22.02.16 (2022.02)", reply);
         }
 
         [Fact]

@@ -1,16 +1,54 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using System.Xml;
 using SelvaVo;
 using Xunit;
 
 namespace Security.Tests
 {
+    [Collection("AlnoDor")]
     public class SelvaVoTests
     {
+        [Fact]
+        public void CreateJpkFillsTheInitUploadFromTheJpkAndItsEncryptedFile()
+        {
+            string tmp = Path.GetTempPath();
+            X509Certificate2 cert = TestCertificate.Create();
+            // The gateway's public certificate, and the signing certificate with its key in the store.
+            File.WriteAllBytes("3af5843ae11db6d94edf0ea502b5cd1a.pem", cert.Export(X509ContentType.Cert));
+            X509Store store = new X509Store();
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(cert);
+            Process.Start("certmgr", "-importKey -c -p test My podpis.pfx").WaitForExit();
+            Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("AppData"), "RenririoPlus"));
+            File.WriteAllText(tmp + "jpk.xml", "<tns:JPK xmlns:tns=\"http://crd.gov.pl/wzor/2021/12/27/11148/\"><tns:Naglowek><tns:KodFormularza kodSystemowy=\"JPK_V7M (2)\" wersjaSchemy=\"1-0E\">JPK_VAT</tns:KodFormularza></tns:Naglowek><tns:Podmiot1>Sklep Żółty</tns:Podmiot1></tns:JPK>");
+            File.WriteAllText(tmp + "certyfikatyAll.txt", "True");
+            File.Delete(tmp + "InitUpload.xml");
+            try
+            {
+                AlnoDor.ClosingMessageBoxes(() => praceProgram.CreateJPK("7mj"), DialogResult.OK);
+            }
+            finally
+            {
+                store.Remove(cert);
+                store.Close();
+            }
+
+            XmlDocument initUpload = new XmlDocument();
+            initUpload.Load(tmp + "InitUpload.xml");
+            XmlNodeList lengths = initUpload.GetElementsByTagName("ContentLength");
+            Assert.Equal(new FileInfo(tmp + "jpk.xml").Length.ToString(), lengths[0].InnerText);
+            Assert.Equal(new FileInfo(tmp + "jpk.xml.zip.aes").Length.ToString(), lengths[1].InnerText);
+            Assert.Equal("JPK_V7M (2)", initUpload.GetElementsByTagName("FormCode")[0].Attributes["systemCode"].Value);
+        }
+
         [Fact]
         public void XadesSignatureOfInitUploadVerifies()
         {
@@ -42,7 +80,7 @@ namespace Security.Tests
             Assert.Equal("SHA-256", ((XmlElement)doc.GetElementsByTagName("HashValue")[0]).GetAttribute("algorithm"));
             Assert.Equal("MD5", ((XmlElement)doc.GetElementsByTagName("HashValue")[1]).GetAttribute("algorithm"));
             Assert.Single(doc.GetElementsByTagName("IV"));
-            Assert.NotEmpty(doc.GetElementsByTagName("ContentLength"));
+            Assert.Equal(2, doc.GetElementsByTagName("ContentLength").Count);
             Assert.Equal(2, doc.GetElementsByTagName("FormCode")[0].Attributes.Count);
         }
 

@@ -1,7 +1,10 @@
+using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using System.Xml;
 using Newtonsoft.Json.Linq;
 using RSV232;
@@ -42,6 +45,72 @@ namespace Security.Tests
             });
             AlnoDor.Sent();
             Assert.Equal(new[] { "send", "Exit" }, answer);
+        }
+
+        private string[] Send(string kind, string document)
+        {
+            form.receiveMessageRenririo(kind);
+            form.receiveMessageRenririo(document.Length.ToString());
+            string[] answer = form.receiveMessageRenririo(document);
+            AlnoDor.Sent();
+            return answer;
+        }
+
+        // An external signer of the old mode: a script in the working folder.
+        private static void Signer(string name, string script)
+        {
+            File.WriteAllText(name, "#!/bin/sh\n" + script + "\n");
+            Process.Start("chmod", "+x " + name).WaitForExit();
+        }
+
+        [Fact]
+        public void OldSignModeAnswersWhenTheSignerIsMissingFailsOrLeavesNoFile()
+        {
+            CheckBox newMode = (CheckBox)form.Controls.Find("checkboxSignMode", true)[0];
+            newMode.Checked = false;
+            string zus = "<KEDU xmlns=\"http://www.zus.pl/2011/KEDU_5\"><ZUSDRA>Żółty</ZUSDRA></KEDU>";
+            try
+            {
+                Assert.StartsWith("ERR|", Send("$z", zus)[1]);
+                Assert.StartsWith("ERR|", Send("$j", "to nie jest XML")[1]);
+
+                File.Delete(Path.GetTempPath() + "zussigned.txt");
+                Signer("RenririoPodpisywanieZUS.exe", "echo 0");
+                Assert.Equal(new[] { "send", "Cancel" }, Send("$z", zus));
+
+                Signer("RenririoPodpisywanieDokumentow.exe", "printf ERR > '" + Path.GetTempPath() + "doksigned.txt'; echo 0");
+                Assert.Equal(new[] { "send", "Cancel" }, Send("$d", "pdf;JVBERi0xLjQ="));
+            }
+            finally
+            {
+                newMode.Checked = true;
+                File.Delete("RenririoPodpisywanieZUS.exe");
+                File.Delete("RenririoPodpisywanieDokumentow.exe");
+            }
+        }
+
+        [Fact]
+        public void DocumentSignedWithACertificateWithoutItsKeyAnswersCancel()
+        {
+            X509Certificate2 cert = new X509Certificate2("bezklucza.cer");
+            File.WriteAllBytes("PRODUKCJA3802d1e094e5d51c35e745f9a559eb5d.pem", TestCertificate.Create().Export(X509ContentType.Cert));
+            X509Store store = new X509Store();
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(cert);
+            CheckBox all = (CheckBox)form.Controls.Find("checkboxCertyfikaty", true)[0];
+            all.Checked = true;
+            string[] answer = null;
+            try
+            {
+                AlnoDor.ClosingMessageBoxes(() => answer = Send("$d", "pdf;JVBERi0xLjQ="), DialogResult.OK, "Bez klucza");
+            }
+            finally
+            {
+                all.Checked = false;
+                store.Remove(cert);
+                store.Close();
+            }
+            Assert.Equal(new[] { "send", "Cancel" }, answer);
         }
 
         [Fact]

@@ -19,10 +19,8 @@ namespace RSV232
         {
             int[] intarray = new int[chararray.Length];
            
-             // The loop stops at i > 0, so index 0 is never filled and stays 0; the frame checks
-             // below depend on intarray[0] being 0. Non-digit characters give -1 from
-             // GetNumericValue.
-             for (int i = chararray.Length - 1; i > 0; i--)
+             // Non-digit characters give -1 from GetNumericValue.
+             for (int i = chararray.Length - 1; i >= 0; i--)
              {
                
                  
@@ -161,7 +159,7 @@ namespace RSV232
                 Console.WriteLine("\nWynik zwrócony z drukarki: " + str);
 
                 // Only the first 10 characters are searched; a shorter reply throws and ends in
-                // the empty catch with false.
+                // the catch, which logs it, with false.
                 str = str.Substring(0, 10);
                 // "P50#X" is tested before "3#X"/"2#X" and "#Z", so a reply that contains several
                 // markers takes the first matching branch.
@@ -253,9 +251,9 @@ namespace RSV232
                     target.SetDefVat(str2);
                 }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-
+                Form1.AddLogDoPliku(data, "Nieczytelna odpowiedź drukarki: " + chararray[0] + " " + ex.Message);
             }
             
             return false;

@@ -136,8 +136,9 @@ namespace RSV232
                             catch (Exception e)
                             {
                                 AddLogDoPliku(DateTime.Now.ToString(), "Wystąpił problem z procesem podpisywania ZUS. " + e.ToString());
-                                return null;
+                                return new string[] { "send", "ERR|" + e.Message };
                             }
+                            oProc2.Close();
 
                             try
                             {
@@ -155,7 +156,7 @@ namespace RSV232
                                     document = xml4.OuterXml,
                                     sign = podpisanyXML
                                 });
-                            return new string[] { "send", outputJson };
+                            return new string[] { "send", outputJson ?? "Cancel" };
                         }
 
                         else if (rodzaj.IndexOf("$j") != -1)  //rozpocznij podpisywanie jpk
@@ -181,6 +182,7 @@ namespace RSV232
                                 licznik_czesci = 0;
                                 Console.WriteLine(Environment.NewLine + Environment.NewLine + " -------- " + errorJPK.ToString() + Environment.NewLine + Environment.NewLine);
                                 AddLogDoPliku(DateTime.Now.ToString(), "Błąd wysyłki jpk. " + errorJPK.ToString());
+                                return new string[] { "send", "ERR|" + errorJPK.Message };
                             }
                         }
                         else if (rodzaj.IndexOf("$7kj") != -1)  //rozpocznij podpisywanie jpk
@@ -206,6 +208,7 @@ namespace RSV232
                                 licznik_czesci = 0;
                                 Console.WriteLine(Environment.NewLine + Environment.NewLine + " -------- " + errorJPK.ToString() + Environment.NewLine + Environment.NewLine);
                                 AddLogDoPliku(DateTime.Now.ToString(), "Błąd wysyłki jpk. " + errorJPK.ToString());
+                                return new string[] { "send", "ERR|" + errorJPK.Message };
                             }
                         }
                         else if (rodzaj.IndexOf("$7mj") != -1)  //rozpocznij podpisywanie jpk
@@ -231,6 +234,7 @@ namespace RSV232
                                 licznik_czesci = 0;
                                 Console.WriteLine(Environment.NewLine + Environment.NewLine + " -------- " + errorJPK.ToString() + Environment.NewLine + Environment.NewLine);
                                 AddLogDoPliku(DateTime.Now.ToString(), "Błąd wysyłki jpk. " + errorJPK.ToString());
+                                return new string[] { "send", "ERR|" + errorJPK.Message };
                             }
                         }
                         else if (rodzaj.IndexOf("$d") != -1)  //podpisywanie dokumentów
@@ -256,6 +260,7 @@ namespace RSV232
                                 licznik_czesci = 0;
                                 Console.WriteLine(Environment.NewLine + Environment.NewLine + " -------- " + errorJPK.ToString() + Environment.NewLine + Environment.NewLine);
                                 AddLogDoPliku(DateTime.Now.ToString(), "Błąd podpisu dokumentu. " + errorJPK.ToString());
+                                return new string[] { "send", "ERR|" + errorJPK.Message };
                             }
                         }
                         else if (rodzaj.IndexOf("$t") != -1)
@@ -642,6 +647,7 @@ namespace RSV232
                 Settings.Default["StartApp"] = "false";
                 Settings.Default.Save();
             }
+            key.Close();
         }
 
         private void chkStartUp_CheckedChanged(object sender, System.EventArgs e)
@@ -737,7 +743,7 @@ namespace RSV232
             int port_babel = port_test;
 
             appServer.Stop();
-            appServer.Setup(2013);
+            appServer.Setup(port_test);
             appServer.NewMessageReceived += new SessionHandler<WebSocketSession, string>(appServer_NewMessageReceived);
             appServer.Start();
             porttext.Text = Settings.Default["ServerPort"].ToString();
@@ -829,12 +835,10 @@ namespace RSV232
                 }
                 else
                 {
-                    if (Track.text == "nieaktywna" || Track.text == "zwolniona")
-                        Track.text = "0";
                     if (Track.text == "nieaktywna")
-                        sekwencja += "100/";
-                    else if (Track.text == "zwolniona")
                         sekwencja += "101/";
+                    else if (Track.text == "zwolniona")
+                        sekwencja += "100/";
                     else
                         sekwencja = sekwencja + Track.text + "/";
                 }

@@ -143,7 +143,7 @@ namespace RSV232
                     xmldoc.GetElementsByTagName("HashValue")[1].InnerText = encryptedData_Encryption_Value;
                     xmldoc.GetElementsByTagName("IV")[0].InnerText = aesIv64;
                     xmldoc.GetElementsByTagName("ContentLength")[0].InnerText = contentLength.ToString();
-                    xmldoc.GetElementsByTagName("ContentLength")[0].InnerText = contentLength.ToString();
+                    xmldoc.GetElementsByTagName("ContentLength")[1].InnerText = new FileInfo(tempFilePath + "jpk.xml.zip.aes").Length.ToString();
 
 
 
@@ -498,6 +498,7 @@ namespace RSV232
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
+                    return null;
                 }
 
 
@@ -573,7 +574,7 @@ namespace RSV232
             {
                 AddLogDoPliku(DateTime.Now.ToString(), "Wystąpił problem z procesem podpisywania JPK. " + ex.ToString());
                 System.Windows.Forms.MessageBox.Show(ex.Message, "Błąd", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return null;
+                return new string[] { "send", "ERR|" + ex.Message };
             }
 
             AddLogDoPliku(DateTime.Now.ToString(), "getOldJPK - po zewnetrznycm programie");
@@ -735,7 +736,7 @@ namespace RSV232
             catch (Exception ex)
             {
                 AddLogDoPliku(DateTime.Now.ToString(), "Wystąpił problem z procesem podpisywania dokumentów. " + ex.ToString());
-                return null;
+                return new string[] { "send", "ERR|" + ex.Message };
             }
 
 
@@ -761,7 +762,7 @@ namespace RSV232
                 return new string[] { "send", "Cancel" };
             }
             
-            if (odpInStr.Substring(0, 5) == "OKDOK")
+            if (odpInStr.StartsWith("OKDOK"))
             {
                 WindowState = FormWindowState.Minimized;
                 Show();
@@ -822,7 +823,7 @@ namespace RSV232
             catch (Exception ex)
             {
                 AddLogDoPliku(DateTime.Now.ToString(), "Wystąpił problem z procesem podpisywania deklaracji. " + ex.ToString());
-                return null;
+                return new string[] { "send", "ERR|" + ex.Message };
             }
 
             //czytamy odpowiedź z EXE-PROGRAM programu
@@ -840,7 +841,7 @@ namespace RSV232
             czesci = "";
             licznik_czesci = 0;
             File.Delete(tempFilePath + "deklaracjasigned.txt");
-            return new string[] { "send", odpInStr };
+            return new string[] { "send", odpInStr ?? "Cancel" };
         }//getOldSignDekl
 
         private SerialPort mySerialPort = new SerialPort { BaudRate = 9600, Parity = Parity.None, DataBits = 8, StopBits = StopBits.One, Handshake = Handshake.None, WriteTimeout = 2000, ReadTimeout = 500, DtrEnable = true, RtsEnable = true };

@@ -243,7 +243,7 @@ namespace SelvaVo
                 XAdESDoc.GetElementsByTagName("HashValue")[1].InnerText = hashBase64;
                 XAdESDoc.GetElementsByTagName("IV")[0].InnerText = IV_BASE_64;
                 XAdESDoc.GetElementsByTagName("ContentLength")[0].InnerText = dlugosc.ToString();
-                XAdESDoc.GetElementsByTagName("ContentLength")[0].InnerText = dlugosc.ToString();
+                XAdESDoc.GetElementsByTagName("ContentLength")[1].InnerText = new FileInfo(path + "jpk.xml.zip.aes").Length.ToString();
 
                 XmlDocument dokument = new XmlDocument();
                 dokument.Load(path + "jpk.xml");
@@ -305,6 +305,7 @@ namespace SelvaVo
             // An empty Uri references the whole document. The enveloped transform excludes the
             // Signature element from its own digest.
             signedXml.Signature.Id = reference.Uri = "";
+            reference.Id = "r-id-1";
             XmlDsigC14NTransform canon = new XmlDsigC14NTransform();
 
             reference.AddTransform(canon);
@@ -402,6 +403,7 @@ namespace SelvaVo
                 {
                     Stream responseStream = response.GetResponseStream();
                     string responseStr = new StreamReader(responseStream).ReadToEnd();
+                    response.Close();
                     return responseStr;
                 }
             }
@@ -410,6 +412,8 @@ namespace SelvaVo
                 // An HTTP error status still returns the gateway's response body to the caller. A
                 // failure with no response makes webEx.Response null, and the exception goes up to
                 // CreateJPK, which logs it and returns "Błąd bramki".
+                if (webEx.Response == null)
+                    throw;
                 using (StreamReader reader = new StreamReader(webEx.Response.GetResponseStream()))
                 {
                     var errorResult = reader.ReadToEnd();

@@ -323,7 +323,8 @@ namespace SelvaVo
 
                 // Elements are picked by document order. The template needs EncryptionKey, two
                 // HashValue elements (the SHA-256 of jpk.xml first, the MD5 of the encrypted file
-                // second), IV, ContentLength and FormCode with two attributes. If any is missing,
+                // second), IV, two ContentLength elements (the length of jpk.xml first, of the
+                // encrypted file second) and FormCode with two attributes. If any is missing,
                 // the call throws and the method returns null.
                 initUploadDoc.GetElementsByTagName("EncryptionKey")[0].InnerText = sEncryptedPackageIV; //wstawienie jednego z parametrow
                 initUploadDoc.GetElementsByTagName("HashValue")[0].InnerText = Convert.ToBase64String(hashEncryptedPackageIV); //wstawienie jednego z parametrow
@@ -332,7 +333,7 @@ namespace SelvaVo
 
                 //Wazna informacja
                 initUploadDoc.GetElementsByTagName("ContentLength")[0].InnerText = uuFH.ToString();
-                initUploadDoc.GetElementsByTagName("ContentLength")[0].InnerText = uuFH.ToString();
+                initUploadDoc.GetElementsByTagName("ContentLength")[1].InnerText = new FileInfo(tmppath + "jpk.xml.zip.aes").Length.ToString();
 
                 //stworzenie drzewa dokumentu, by moc wyciagnac z niego parametrry
                 AddLogDoPliku(DateTime.Now.ToString(), "Wczytanie -> tmpDoc.Load");
@@ -413,6 +414,7 @@ namespace SelvaVo
             // An empty Uri signs the whole document. The enveloped transform leaves the Signature
             // element out of the digest, so appending it afterwards does not change the digest.
             reference.Uri = "";
+            reference.Id = "r-id-1";
             XmlDsigC14NTransform env2 = new XmlDsigC14NTransform();
             reference.AddTransform(env2);
             XmlDsigEnvelopedSignatureTransform env1 = new XmlDsigEnvelopedSignatureTransform();
@@ -468,6 +470,7 @@ namespace SelvaVo
                 {
                     Console.WriteLine("Wystąpił nieoczekiwany błąd.");
                     Console.WriteLine(e.Message);
+                    throw;
                 }
                 finally
                 {
@@ -534,11 +537,14 @@ namespace SelvaVo
                 {
                     var responseStream = httpResponse.GetResponseStream();
                     var result = new StreamReader(responseStream).ReadToEnd();
+                    httpResponse.Close();
                     return result;
                 }
             }
             catch (WebException ee)
             {
+                if (ee.Response == null)
+                    throw;
                 using (StreamReader reader = new StreamReader(ee.Response.GetResponseStream()))   
                 {
                     string text = reader.ReadToEnd();

@@ -3,7 +3,7 @@
 //   mono Gateway.exe TLS.pfx GATEWAY.pfx PASSWORD [splusversion.xml]
 // POST /api/Storage/InitUploadSigned checks the signed InitUpload and opens an upload,
 // PUT /blob/NAME stores the encrypted file, POST /api/Storage/FinishUpload checks it (MD5,
-// AES decryption, unzip, SHA-256), GET /splusversion.xml answers the given file.
+// AES decryption, unzip, SHA-256, both ContentLength values), GET /splusversion.xml answers the given file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +21,7 @@ using Newtonsoft.Json.Linq;
 
 class Gateway
 {
-    class Upload { public byte[] Key, IV; public string Sha256, Md5; public byte[] Blob; }
+    class Upload { public byte[] Key, IV; public string Sha256, Md5, JpkLength, BlobLength; public byte[] Blob; }
 
     static X509Certificate2 tls, gateway;
     static string versionFile;
@@ -134,7 +134,9 @@ class Gateway
             Key = ((RSACryptoServiceProvider)gateway.PrivateKey).Decrypt(Convert.FromBase64String(Text(doc, "EncryptionKey")), false),
             IV = Convert.FromBase64String(Text(doc, "IV")),
             Sha256 = Text(doc, "HashValue"),
-            Md5 = Text(doc, "HashValue", 1)
+            Md5 = Text(doc, "HashValue", 1),
+            JpkLength = Text(doc, "ContentLength"),
+            BlobLength = Text(doc, "ContentLength", 1)
         };
         string reference = Guid.NewGuid().ToString("N"), blob = Guid.NewGuid().ToString();
         uploads[reference] = upload;
@@ -162,6 +164,8 @@ class Gateway
             throw new InvalidDataException("Brak przesłanego pliku");
         if (Convert.ToBase64String(MD5.Create().ComputeHash(upload.Blob)) != upload.Md5)
             throw new InvalidDataException("Skrót MD5 pliku nie zgadza się z InitUpload");
+        if (upload.Blob.Length.ToString() != upload.BlobLength)
+            throw new InvalidDataException("Rozmiar pliku (" + upload.Blob.Length + " B) nie zgadza się z ContentLength z InitUpload (" + upload.BlobLength + ")");
         byte[] zip;
         using (Aes aes = Aes.Create())
             zip = aes.CreateDecryptor(upload.Key, upload.IV).TransformFinalBlock(upload.Blob, 0, upload.Blob.Length);
@@ -174,7 +178,9 @@ class Gateway
         }
         if (Convert.ToBase64String(SHA256.Create().ComputeHash(jpk)) != upload.Sha256)
             throw new InvalidDataException("Skrót SHA-256 pliku nie zgadza się z InitUpload");
-        Log("FinishUpload " + finish["ReferenceNumber"] + ": MD5, odszyfrowanie i SHA-256 zgodne, jpk.xml " + jpk.Length + " B");
+        if (jpk.Length.ToString() != upload.JpkLength)
+            throw new InvalidDataException("Rozmiar jpk.xml (" + jpk.Length + " B) nie zgadza się z ContentLength z InitUpload (" + upload.JpkLength + ")");
+        Log("FinishUpload " + finish["ReferenceNumber"] + ": MD5, rozmiary, odszyfrowanie i SHA-256 zgodne, jpk.xml " + jpk.Length + " B, plik " + upload.Blob.Length + " B");
         return new JObject { ["Message"] = "Zakończono przesyłanie", ["ReferenceNumber"] = finish["ReferenceNumber"] }.ToString();
     }
 }
