@@ -33,7 +33,7 @@ namespace Security.Tests
             File.Delete(tmp + "InitUpload.xml");
             try
             {
-                AlnoDor.ClosingMessageBoxes(() => praceProgram.CreateJPK("7mj"), DialogResult.OK);
+                AlnoDor.ClosingMessageBoxes(() => praceProgram.CreateJPK("7mj"), DialogResult.OK, "Test podpisu");
             }
             finally
             {
