@@ -321,7 +321,7 @@ namespace RSV232
             Reference reference = new Reference();
             reference.Id = "Ref_Test";
             reference.Uri = "zus.xml";
-            reference.DigestMethod = SignedXml_XmlDsigSHA256Url;
+            reference.DigestMethod = SignedXml.XmlDsigSHA256Url;
             signedXml.AddReference(reference);
 
 
@@ -331,7 +331,7 @@ namespace RSV232
             {
                 //dla sprawdzenia tożsamości przez API, dodajemy klucz i jego sposób sygnowania
                 signedXml.SigningKey = rsaCsp;
-                signedXml.SignedInfo.SignatureMethod = SignedXml_XmlDsigRSASHA256Url;
+                signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA256Url;
 
                 KeyInfo keyInfo = new KeyInfo();
                 keyInfo.AddClause(new System.Security.Cryptography.Xml.KeyInfoX509Data(certyfikatPodpisu));
@@ -352,7 +352,7 @@ namespace RSV232
 
                 //Setting the CertDigest based on the SHA256 we have declared above
                 certificate.CertDigest.DigestValue = SHA_256.ComputeHash(certyfikatPodpisu.RawData);
-                certificate.CertDigest.DigestMethod.Algorithm = "http://www.w3.org/2001/04/xmlenc#sha256";
+                certificate.CertDigest.DigestMethod.Algorithm = SignedXml.XmlDsigSHA256Url;
 
                 //setup QualifyingProperties
                 Xadesobject.QualifyingProperties.Target = "#" + signedXml.Signature.Id;
@@ -381,7 +381,7 @@ namespace RSV232
                 {
                     if (count == 1)
                     {
-                        r.DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256";
+                        r.DigestMethod = SignedXml.XmlDsigSHA256Url;
                         XmlDsigExcC14NTransform excTransform = new XmlDsigExcC14NTransform(false);
                         r.AddTransform(excTransform);
                         r.Type = "http://uri.etsi.org/01903#SignedProperties";
@@ -857,8 +857,6 @@ namespace RSV232
         private byte[] encryptedData;
         private static AesCryptoServiceProvider aesEncryption = new AesCryptoServiceProvider { KeySize = 256, BlockSize = 128, Mode = CipherMode.CBC, Padding = PaddingMode.PKCS7 };
         private const string JpkURLFinishUpload = "https://e-dokumenty.mf.gov.pl/api/Storage/FinishUpload";
-        private const string SignedXml_XmlDsigSHA256Url = "http://www.w3.org/2001/04/xmlenc#sha256";
-        private const string SignedXml_XmlDsigRSASHA256Url = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
 
         //publiczny certyfikat bramki Ministerstwa Finansów
         private X509Certificate2 certificate
@@ -972,9 +970,9 @@ namespace RSV232
             {
                 SignedXml signedXml = new SignedXml(doc);
                 signedXml.SigningKey = cert.PrivateKey;
-                signedXml.SignedInfo.SignatureMethod = SignedXml_XmlDsigRSASHA256Url;
+                signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA256Url;
                 Reference reference = new Reference("");
-                reference.DigestMethod = SignedXml_XmlDsigSHA256Url;
+                reference.DigestMethod = SignedXml.XmlDsigSHA256Url;
                 reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
                 signedXml.AddReference(reference);
                 KeyInfo keyInfo = new KeyInfo();

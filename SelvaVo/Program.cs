@@ -317,14 +317,14 @@ namespace SelvaVo
 
             // The SignedInfo is canonicalized with exclusive C14N, while the reference itself uses
             // inclusive C14N.
-            signedXml.SignedInfo.CanonicalizationMethod = "http://www.w3.org/2001/10/xml-exc-c14n#";
+            signedXml.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl;
 
             if (cert != null)
             {
 
                 signedXml.SigningKey = csp;
 
-                signedXml.SignedInfo.SignatureMethod = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
+                signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA256Url;
 
                 KeyInfo keyInfo = new KeyInfo();
                 keyInfo.AddClause(new KeyInfoX509Data(cert));
@@ -341,7 +341,7 @@ namespace SelvaVo
                 // The certificate digest is SHA-1 over the DER bytes, matching the DigestMethod
                 // URI set just below.
                 xadesCert.CertDigest.DigestValue = sha1provider.ComputeHash(cert.RawData);
-                xadesCert.CertDigest.DigestMethod.Algorithm = "http://www.w3.org/2000/09/xmldsig#sha1";
+                xadesCert.CertDigest.DigestMethod.Algorithm = SignedXml.XmlDsigSHA1Url;
 
                 // Target must equal "#" plus the Signature Id set above, so that
                 // QualifyingProperties binds to this signature.

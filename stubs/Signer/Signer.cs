@@ -44,9 +44,9 @@ class Signer
                 XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
                 doc.Load(tmp + (zus ? "zus.xml" : "deklaracjaxml.txt"));
                 XadesSignedXml signed = new XadesSignedXml(doc) { SigningKey = cert.PrivateKey };
-                signed.SignedInfo.SignatureMethod = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
+                signed.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA256Url;
                 signed.Signature.Id = "signId";
-                Reference reference = new Reference(zus ? "zus.xml" : "") { Id = "r-id-1", DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256" };
+                Reference reference = new Reference(zus ? "zus.xml" : "") { Id = "r-id-1", DigestMethod = SignedXml.XmlDsigSHA256Url };
                 if (!zus)
                     reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
                 signed.AddReference(reference);
