@@ -93,9 +93,9 @@ namespace RSV232
             text = text.Substring(1, text.Length - 2);
             // Tabs become spaces so that a single Split(' ') separates every field.
             text = text.Replace('\t',' ');
-            string[] japorowie = text.Split(' ');
+            string[] pola = text.Split(' ');
 
-            for (int i = 0; i < japorowie.Length; i++)
+            for (int i = 0; i < pola.Length; i++)
             {
                 // The first token is the command name and is kept whole; every later token loses
                 // its first two characters, so each must be at least 2 characters long.
@@ -103,7 +103,7 @@ namespace RSV232
                    
                 }
                 else
-                    japorowie[i] = japorowie[i].Substring(2);
+                    pola[i] = pola[i].Substring(2);
                 
                 
             }
@@ -111,31 +111,31 @@ namespace RSV232
 
             // For "sdev" at least five tokens are read; a shorter reply throws
             // IndexOutOfRangeException, since this method has no try block.
-            if (japorowie[0]=="sdev")
+            if (pola[0]=="sdev")
             {
-                if (japorowie[1] == "0")
+                if (pola[1] == "0")
                     target.AddLog(data, "Status urządzenia: w gotowości.");
-                if(japorowie[1]=="1")
+                if(pola[1]=="1")
                     target.AddLog(data, "Status urządzenia: w menu.");
-                if(japorowie[1]=="2")
+                if(pola[1]=="2")
                     target.AddLog(data, "Status urządzenia: oczekiwanie na klawisz.");
-                if(japorowie[1]=="3")
+                if(pola[1]=="3")
                     target.AddLog(data, "Status urządzenia: oczekiwanie na reakcję użytkownika (błąd).");
-                if (japorowie[2] == "T")
+                if (pola[2] == "T")
                     target.AddLog(data, "Ładowarka podłączona.");
-                if (japorowie[2] == "N")
+                if (pola[2] == "N")
                     target.AddLog(data, "Ładowarka niepodłączona.");
-                if (japorowie[3] == "T")
+                if (pola[3] == "T")
                     target.AddLog(data, "Kolejka rozkazów pusta.");
-                if (japorowie[3] == "N")
+                if (pola[3] == "N")
                     target.AddLog(data, "Kolejka rozkazów nie jest pusta.");
-                if (japorowie[4] == "T")
+                if (pola[4] == "T")
                     target.AddLog(data, "Kończy się papier.");
-                if (japorowie[4] == "N")
+                if (pola[4] == "N")
                     target.AddLog(data, "Papier załadowany.");
                     
             }
-            else if (japorowie[0] == "ERR")
+            else if (pola[0] == "ERR")
             {
                 target.AddLog(data, "Wystąpił błąd podczas ostatniej sekwencji");
             }
@@ -149,10 +149,10 @@ namespace RSV232
         /// Returns true only when the totals are zero, which is also when the header button is
         /// enabled; every other reply, and any exception, gives false.
         /// </summary>
-        public Boolean CheckLog2(String[] chararray)
+        public Boolean CheckLog2(String[] pola)
         {
             
-            string str=chararray[0];
+            string str=pola[0];
             String data = Convert.ToString(DateTime.Now);
             try
             {
@@ -165,10 +165,10 @@ namespace RSV232
                 // markers takes the first matching branch.
                 if (str.Contains("P50#X"))
                 {
-                    // chararray[1] carries the totals flag: "1" means zero totals, "0" means
+                    // pola[1] carries the totals flag: "1" means zero totals, "0" means
                     // receipts exist since the last daily report. Any other value falls through to
                     // false without a message.
-                    if (chararray[1].Equals("1"))
+                    if (pola[1].Equals("1"))
                     {
                         target.AddLog(data,"Totalizery są zerowe");
                         Form1.AddLogDoPliku(data, "Totalizery są zerowe");
@@ -176,7 +176,7 @@ namespace RSV232
                         target.HeaderButton(true);
                         return true;
                     }
-                    else if (chararray[1].Equals("0"))
+                    else if (pola[1].Equals("0"))
                     {
                         target.AddLog(data,"Istnieją nowe paragony od ostatniego raportu");
                         Form1.AddLogDoPliku(data, "Istnieją nowe paragony od ostatniego raportu");
@@ -187,43 +187,43 @@ namespace RSV232
                 }
                 else if(str.Contains("3#X") || str.Contains("2#X"))
                 {
-                    target.AddLog(data,"stawka A:" + chararray[1] + " stawka B:" + chararray[2] + " stawka C:" + chararray[3]);
-                    Form1.AddLogDoPliku(data,"stawka A:" + chararray[1] + " stawka B:" + chararray[2] + " stawka C:" + chararray[3]);
-                    target.SetDefVat(chararray);
+                    target.AddLog(data,"stawka A:" + pola[1] + " stawka B:" + pola[2] + " stawka C:" + pola[3]);
+                    Form1.AddLogDoPliku(data,"stawka A:" + pola[1] + " stawka B:" + pola[2] + " stawka C:" + pola[3]);
+                    target.SetDefVat(pola);
                 }
                 else if (str.Contains("#Z"))
                 {
                     // A '#' at index 3 means a one-digit error number at index 2; otherwise the
                     // number takes indexes 2-3. The sequence id is the two characters starting
                     // four from the end.
-                    if(chararray[0].Substring(3,1).Contains("#"))
+                    if(pola[0].Substring(3,1).Contains("#"))
                     {
-                        if (chararray[0].Substring(2, 1) == "0")
+                        if (pola[0].Substring(2, 1) == "0")
                         {
                             target.AddLog(data,"Sekwencja wykonana poprawnie");
                         }
                         else
                         {
-                            target.AddLog(data, "Numer ostatniego błędu: " + chararray[0].Substring(2, 1) + " Dla sekwencji: " + chararray[0].Substring(chararray[0].Length - 4, 2) + Environment.NewLine);
-                            Form1.AddLogDoPliku(data,"Numer ostatniego błędu: " + chararray[0].Substring(2, 1) + " Dla sekwencji: " + chararray[0].Substring(chararray[0].Length - 4, 2) + Environment.NewLine);
+                            target.AddLog(data, "Numer ostatniego błędu: " + pola[0].Substring(2, 1) + " Dla sekwencji: " + pola[0].Substring(pola[0].Length - 4, 2) + Environment.NewLine);
+                            Form1.AddLogDoPliku(data,"Numer ostatniego błędu: " + pola[0].Substring(2, 1) + " Dla sekwencji: " + pola[0].Substring(pola[0].Length - 4, 2) + Environment.NewLine);
                             ErrorsDB db = new ErrorsDB();
-                            db.Error(chararray[0].Substring(2, 1), chararray[0].Substring(chararray[0].Length - 4, 2));
+                            db.Error(pola[0].Substring(2, 1), pola[0].Substring(pola[0].Length - 4, 2));
                         }
                     }
                     else
                     {
                         // A two-character substring can never equal "0", so in this branch every
                         // reply is logged and recorded as an error.
-                        if (chararray[0].Substring(2, 2) == "0")
+                        if (pola[0].Substring(2, 2) == "0")
                         {
                             target.AddLog(data, "Sekwencja wykonana poprawnie");
                         }
                         else
                         {
-                            target.AddLog(data, "Numer ostatniego błędu: " + chararray[0].Substring(2, 2) + " Dla sekwencji: " + chararray[0].Substring(chararray[0].Length - 4, 2) + Environment.NewLine);
-                            Form1.AddLogDoPliku(data,"Numer ostatniego błędu: " + chararray[0].Substring(2, 2) + " Dla sekwencji: " + chararray[0].Substring(chararray[0].Length - 4, 2) + Environment.NewLine);
+                            target.AddLog(data, "Numer ostatniego błędu: " + pola[0].Substring(2, 2) + " Dla sekwencji: " + pola[0].Substring(pola[0].Length - 4, 2) + Environment.NewLine);
+                            Form1.AddLogDoPliku(data,"Numer ostatniego błędu: " + pola[0].Substring(2, 2) + " Dla sekwencji: " + pola[0].Substring(pola[0].Length - 4, 2) + Environment.NewLine);
                             ErrorsDB db = new ErrorsDB();
-                            db.Error(chararray[0].Substring(2, 2), chararray[0].Substring(chararray[0].Length - 4, 2));
+                            db.Error(pola[0].Substring(2, 2), pola[0].Substring(pola[0].Length - 4, 2));
                         }
                     }
                    
@@ -240,20 +240,20 @@ namespace RSV232
                     // Fields are tab-separated; field 0 is the command, and fields 1-7 carry the
                     // prefixes va..vg, which are removed. At least 8 fields are needed, or the
                     // loop throws and the catch hides it.
-                    string[] str2 = chararray[0].Split('\t');
-                    string[] MyList = new string[7] { "va", "vb", "vc", "vd", "ve", "vf", "vg" };
+                    string[] str2 = pola[0].Split('\t');
+                    string[] prefiksy = new string[7] { "va", "vb", "vc", "vd", "ve", "vf", "vg" };
 
                     // Replace removes the prefix anywhere in the field, not only at its start.
-                    for (int i = 0; i < MyList.Length; i++)
+                    for (int i = 0; i < prefiksy.Length; i++)
                     {
-                        str2[i + 1] = str2[i + 1].Replace(MyList[i], "");
+                        str2[i + 1] = str2[i + 1].Replace(prefiksy[i], "");
                     }
                     target.SetDefVat(str2);
                 }
             }
             catch(Exception ex)
             {
-                Form1.AddLogDoPliku(data, "Nieczytelna odpowiedź drukarki: " + chararray[0] + " " + ex.Message);
+                Form1.AddLogDoPliku(data, "Nieczytelna odpowiedź drukarki: " + pola[0] + " " + ex.Message);
             }
             
             return false;

@@ -106,26 +106,26 @@ namespace RSV232
                             File.WriteAllText(path + "certyfikatyAll.txt", certyfikaty);
 
                             string outputJson = null;
-                            XmlDocument xml4 = new XmlDocument();
-                            xml4.PreserveWhitespace = true;
-                            xml4.LoadXml(czesci);
-                            xml4.Save(path + "zus.xml");
+                            XmlDocument zusXml = new XmlDocument();
+                            zusXml.PreserveWhitespace = true;
+                            zusXml.LoadXml(czesci);
+                            zusXml.Save(path + "zus.xml");
                             string nazwa_procesu = "RenririoPodpisywanieZUS.exe";
-                            Process oProc2 = new Process();
-                            oProc2.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
-                            oProc2.StartInfo.FileName = nazwa_procesu;
-                            oProc2.StartInfo.Arguments = "";
-                            oProc2.StartInfo.UseShellExecute = false;
-                            oProc2.StartInfo.RedirectStandardOutput = true;
-                            oProc2.StartInfo.CreateNoWindow = true;
+                            Process proc = new Process();
+                            proc.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
+                            proc.StartInfo.FileName = nazwa_procesu;
+                            proc.StartInfo.Arguments = "";
+                            proc.StartInfo.UseShellExecute = false;
+                            proc.StartInfo.RedirectStandardOutput = true;
+                            proc.StartInfo.CreateNoWindow = true;
 
                             SelectNextControl(ActiveControl, true, true, true, true); //bug SuperWebSocekt sprawia, że program się zawiesza...
                             try
                             {
-                                oProc2.Start();
-                                while (!oProc2.StandardOutput.EndOfStream)
+                                proc.Start();
+                                while (!proc.StandardOutput.EndOfStream)
                                 {
-                                    string line = oProc2.StandardOutput.ReadLine();
+                                    string line = proc.StandardOutput.ReadLine();
                                     if (line == "0")
                                     {
                                         break;
@@ -138,7 +138,7 @@ namespace RSV232
                                 AddLogDoPliku(DateTime.Now.ToString(), "Wystąpił problem z procesem podpisywania ZUS. " + e.ToString());
                                 return new string[] { "send", "ERR|" + e.Message };
                             }
-                            oProc2.Close();
+                            proc.Close();
 
                             try
                             {
@@ -153,7 +153,7 @@ namespace RSV232
                             if (podpisanyXML != null)
                                 outputJson = JsonConvert.SerializeObject(new
                                 {
-                                    document = xml4.OuterXml,
+                                    document = zusXml.OuterXml,
                                     sign = podpisanyXML
                                 });
                             return new string[] { "send", outputJson ?? "Cancel" };
@@ -506,31 +506,31 @@ namespace RSV232
             string data_do = dateTimePicker2.Text;
             if (convertProtocol(Protocols.POSNET) == (string)Settings.Default["Id"])
             {
-                string quart_rok = data_od.Substring(6, 4);
-                string quart_mies = data_od.Substring(3, 2);
-                string quart_dzien = data_od.Substring(0, 2); ;
-                string do_rok = quart_rok + "-" + quart_mies + "-" + quart_dzien;
-                string dto_rok = data_do.Substring(6, 4);
-                string dto_mies = data_do.Substring(3, 2);
-                string dto_dzien = data_do.Substring(0, 2); ;
-                string dto_rok2 = dto_rok + "-" + dto_mies + "-" + dto_dzien;
+                string od_rok = data_od.Substring(6, 4);
+                string od_mies = data_od.Substring(3, 2);
+                string od_dzien = data_od.Substring(0, 2); ;
+                string od_data = od_rok + "-" + od_mies + "-" + od_dzien;
+                string do_rok = data_do.Substring(6, 4);
+                string do_mies = data_do.Substring(3, 2);
+                string do_dzien = data_do.Substring(0, 2); ;
+                string do_data = do_rok + "-" + do_mies + "-" + do_dzien;
 
-                string komenda = "periodicrepbydates\tfd" + do_rok + "\ttd" + dto_rok2 + "\t";
+                string komenda = "periodicrepbydates\tfd" + od_data + "\ttd" + do_data + "\t";
                 string crc_posnet = innova.crc16(komenda);
                 komenda = "\u0002" + komenda + "#" + crc_posnet + "\u0003";
                 mySerialPort.Write(komenda);
             }
             else
             {
-                string quart_rok = data_od.Substring(8, 2);
-                string quart_mies = data_od.Substring(3, 2);
-                string quart_dzien = data_od.Substring(0, 2); ;
+                string od_rok = data_od.Substring(8, 2);
+                string od_mies = data_od.Substring(3, 2);
+                string od_dzien = data_od.Substring(0, 2); ;
 
-                string dto_rok = data_do.Substring(8, 2);
-                string dto_mies = data_do.Substring(3, 2);
-                string dto_dzien = data_do.Substring(0, 2); ;
+                string do_rok = data_do.Substring(8, 2);
+                string do_mies = data_do.Substring(3, 2);
+                string do_dzien = data_do.Substring(0, 2); ;
 
-                innova.InnovaDF1Write(quart_rok + ";" + quart_mies + ";" + quart_dzien + ";" + dto_rok + ";" + dto_mies + ";" + dto_dzien + ";0#o", mySerialPort, false);
+                innova.InnovaDF1Write(od_rok + ";" + od_mies + ";" + od_dzien + ";" + do_rok + ";" + do_mies + ";" + do_dzien + ";0#o", mySerialPort, false);
             }
         }
 
@@ -813,34 +813,34 @@ namespace RSV232
             }
             string[] stawkiVat = { "va", "vb", "vc", "vd", "ve", "vf", "vg" };
             int ile = 0;
-            trackList.ForEach(Track =>
+            trackList.ForEach(track =>
             {
                 if (convertProtocol(Protocols.POSNET) == (string)Settings.Default["Id"])
                 {
-                    if (Track.text == "nieaktywna")
+                    if (track.text == "nieaktywna")
                         sekwencja = sekwencja + stawkiVat[ile] + "101\t";
-                    else if (Track.text == "zwolniona")
+                    else if (track.text == "zwolniona")
                         sekwencja = sekwencja + stawkiVat[ile] + "100\t";
                     else
-                        sekwencja = sekwencja + stawkiVat[ile] + Track.text + "\t";
+                        sekwencja = sekwencja + stawkiVat[ile] + track.text + "\t";
                 }
                 else if (convertProtocol(Protocols.NOVITUS) == (string)Settings.Default["Id"])
                 {
-                    if (Track.text == "nieaktywna")
+                    if (track.text == "nieaktywna")
                         sekwencja += "99.99/";
-                    else if (Track.text == "zwolniona")
+                    else if (track.text == "zwolniona")
                         sekwencja += "98.99/";
                     else
-                        sekwencja = sekwencja + Track.text + "/";
+                        sekwencja = sekwencja + track.text + "/";
                 }
                 else
                 {
-                    if (Track.text == "nieaktywna")
+                    if (track.text == "nieaktywna")
                         sekwencja += "101/";
-                    else if (Track.text == "zwolniona")
+                    else if (track.text == "zwolniona")
                         sekwencja += "100/";
                     else
-                        sekwencja = sekwencja + Track.text + "/";
+                        sekwencja = sekwencja + track.text + "/";
                 }
                 ile++;
             });

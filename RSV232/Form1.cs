@@ -39,7 +39,7 @@ namespace RSV232
         */
         public string[] getJPKSign(string czesci, string context = "$7mj")
         {
-            string encryptedSignedXml_base64 = "";
+            string odpInStr = "";
             //Usuwamy stare dane
             deleteFiles("jpk");
 
@@ -178,12 +178,12 @@ namespace RSV232
 
                     try
                     {
-                        encryptedSignedXml_base64 = SelvaVo.praceProgram.PostXMLData2(initUploadUrl, signedXmldata);
+                        odpInStr = SelvaVo.praceProgram.PostXMLData2(initUploadUrl, signedXmldata);
                     }
                     catch(Exception ex)
                     {
                         AddLogDoPliku(DateTime.Now.ToString(), "Błąd bramki. " + ex.ToString());
-                        encryptedSignedXml_base64 = "Błąd bramki" + ex.ToString();
+                        odpInStr = "Błąd bramki" + ex.ToString();
                     }
                 }
             }
@@ -196,19 +196,19 @@ namespace RSV232
             }
 
 
-            if (encryptedSignedXml_base64 == null)
+            if (odpInStr == null)
             {
                 WindowState = FormWindowState.Minimized;
 
                 Show();
                 return new string[] { "send", "Cancel" };
             }
-            else if (encryptedSignedXml_base64.StartsWith("Błąd bramki"))
+            else if (odpInStr.StartsWith("Błąd bramki"))
             {
                 WindowState = FormWindowState.Minimized;
                 Show();
                 string phraseOrg = "Błąd bramki";
-                string tmp = "-1=" + encryptedSignedXml_base64.Substring(phraseOrg.Length).TrimStart(new char[] { ':', ' ' });
+                string tmp = "-1=" + odpInStr.Substring(phraseOrg.Length).TrimStart(new char[] { ':', ' ' });
                 return new string[] { "send", "Bramka" + tmp };
             }
 
@@ -216,7 +216,7 @@ namespace RSV232
             JObject initUploadRes_ref;
             try
             {
-                initUploadRes_ref = JObject.Parse(encryptedSignedXml_base64);
+                initUploadRes_ref = JObject.Parse(odpInStr);
             }
             catch (Exception e)
             {
@@ -513,8 +513,8 @@ namespace RSV232
             {
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(czesciPliku);
-                string xmlStringNotSigned = SignXmlWithCertificate(doc, certyfikatPodpisu, context);
-                return xmlStringNotSigned;
+                string podpisanyXML = SignXmlWithCertificate(doc, certyfikatPodpisu, context);
+                return podpisanyXML;
             }
 
 
@@ -864,7 +864,7 @@ namespace RSV232
             get { return new X509Certificate2("PRODUKCJA3802d1e094e5d51c35e745f9a559eb5d.pem"); }
         }
 
-        public Form1(bool ifTest)
+        public Form1(bool ifTray)
         {
             InitializeComponent();
             WersjaProgramu.Text = Version.curVersion;
@@ -893,7 +893,7 @@ namespace RSV232
             }
 
             //uruchomienie z autostartu (/t) - program startuje schowany w zasobniku
-            if (ifTest)
+            if (ifTray)
             {
                 AlnoDor.Visible = true;
                 Shown += (s, e) => Hide();

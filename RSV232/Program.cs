@@ -74,27 +74,27 @@ namespace RSV232
 
             else
             {
-                bool ifTest;
+                bool ifTray;
 
-                // Only the first argument is checked, and only the exact text "/t" turns on test
-                // mode.
+                // Only the first argument is checked, and only the exact text "/t" (the autostart
+                // entry) starts the program hidden in the tray.
                 if(args.Length != 0)
                 {
                     if (args[0] == "/t")
-                        ifTest = true;
+                        ifTray = true;
 
                     else
-                        ifTest = false;
+                        ifTray = false;
                 }
 
                 else
                 {
-                    ifTest = false;
+                    ifTray = false;
                 }
 
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
-                Application.Run(new Form1(ifTest));
+                Application.Run(new Form1(ifTray));
                 // This keeps the mutex reachable until Run returns, so it cannot be collected and
                 // its name freed while the form is open.
                 GC.KeepAlive(mutex);
@@ -178,12 +178,12 @@ namespace RSV232
             if (string.IsNullOrEmpty(newVersion) || newVersion.Length < 11)
                 return false;
 
-            string foo = newVersion.Substring(0, 11);
+            string wersja = newVersion.Substring(0, 11);
 
             if (curVersion.CompareTo(newVersion) < 0)
             {
 
-                if (((int.Parse(foo.Substring(foo.Length - 1)) % 2) == 0))        
+                if (((int.Parse(wersja.Substring(wersja.Length - 1)) % 2) == 0))        
                         return true;
 
                 else
@@ -206,8 +206,8 @@ namespace RSV232
                                 Random rnd = new Random();
                                 // Next(1, 11) returns 1 through 10, so each weekday check has a 1
                                 // in 10 chance of offering the update.
-                                int foo2 = rnd.Next(1, 11);
-                                if (foo2 != 1)
+                                int los = rnd.Next(1, 11);
+                                if (los != 1)
                                     return false;
 
                                 else

@@ -90,13 +90,13 @@ namespace SelvaVo
                 FileStream fsInput;
                 long ilosc;
 
-                SHA256 f = SHA256.Create();
-                byte[] res3;
+                SHA256 sha256 = SHA256.Create();
+                byte[] jpkHash;
                 FileStream stream = System.IO.File.Open(path + "jpk.xml", FileMode.Open);
                 stream.Position = 0;
                 // Hash and length are taken from the plain jpk.xml, before zipping. They fill the
                 // first HashValue and ContentLength in the template.
-                res3 = f.ComputeHash(stream);
+                jpkHash = sha256.ComputeHash(stream);
                 long dlugosc = stream.Length;
                 stream.Close();
 
@@ -237,7 +237,7 @@ namespace SelvaVo
                     XAdESDoc.Load("InitUploadPatern.xml");
                 }
                 XAdESDoc.GetElementsByTagName("EncryptionKey")[0].InnerText = encodedKey;
-                XAdESDoc.GetElementsByTagName("HashValue")[0].InnerText = Convert.ToBase64String(res3);
+                XAdESDoc.GetElementsByTagName("HashValue")[0].InnerText = Convert.ToBase64String(jpkHash);
                 // The second HashValue holds the MD5 of the encrypted .aes file. Which value lands
                 // where depends on the order of the HashValue elements in the template.
                 XAdESDoc.GetElementsByTagName("HashValue")[1].InnerText = hashBase64;
@@ -250,10 +250,10 @@ namespace SelvaVo
                 // The attributes are read by position, so the form code must be the first
                 // attribute of tns:KodFormularza and the schema version the second. Fewer
                 // attributes throw and end in the outer catch.
-                string KodUrzeduSkarbowego = dokument.GetElementsByTagName("tns:KodFormularza")[0].Attributes[0].Value;
+                string KodFormularza = dokument.GetElementsByTagName("tns:KodFormularza")[0].Attributes[0].Value;
                 string WersjaSchematu = dokument.GetElementsByTagName("tns:KodFormularza")[0].Attributes[1].Value;
 
-                XAdESDoc.GetElementsByTagName("FormCode")[0].Attributes[0].Value = KodUrzeduSkarbowego;
+                XAdESDoc.GetElementsByTagName("FormCode")[0].Attributes[0].Value = KodFormularza;
                 XAdESDoc.GetElementsByTagName("FormCode")[0].Attributes[1].Value = WersjaSchematu;
 
                 XAdESDoc.Save(path + "InitUpload.xml");
@@ -360,14 +360,14 @@ namespace SelvaVo
                 signedXml.AddXadesObject(xadesObject);
                 signedXml.ComputeSignature();
 
-                XmlElement Signaturek = signedXml.GetXml();
+                XmlElement signatureElement = signedXml.GetXml();
 
                 XmlDocument docToSav = new XmlDocument();
                 docToSav.AppendChild(docToSav.CreateElement("Envelope"));
-                docToSav.DocumentElement.AppendChild(docToSav.ImportNode(Signaturek, true));
+                docToSav.DocumentElement.AppendChild(docToSav.ImportNode(signatureElement, true));
                 // The signature is computed first and then appended under the root. The enveloped
                 // transform lets it sit inside the signed content.
-                Document.DocumentElement.AppendChild(Document.ImportNode(Signaturek, true));
+                Document.DocumentElement.AppendChild(Document.ImportNode(signatureElement, true));
 
                 string path = System.IO.Path.GetTempPath();
 

@@ -52,24 +52,24 @@ namespace SelvaVo
                     jpk_v7 = "";
                 }
                 AddLogDoPliku(DateTime.Now.ToString(), "JPK.exe - CreateJPK()");
-                string x = CreateJPK(jpk_v7);
+                string text = CreateJPK(jpk_v7);
 
 
-                AddLogDoPliku(DateTime.Now.ToString(), "JPK.exe - CreateJPK() -> " + x);
+                AddLogDoPliku(DateTime.Now.ToString(), "JPK.exe - CreateJPK() -> " + text);
                 string tmppath = System.IO.Path.GetTempPath();
 
-                int i = Encoding.UTF8.GetByteCount(x);
+                int byteCount = Encoding.UTF8.GetByteCount(text);
 
                 Console.WriteLine("Zapisuje plik : " + tmppath + "odp.txt");
                 AddLogDoPliku(DateTime.Now.ToString(), "Zapisuje plik : " + tmppath + "odp.txt");
                 // File.Create truncates an existing odp.txt, so only the latest reply is kept.
-                FileStream a = (File.Create(tmppath + "odp.txt"));
+                FileStream fs = (File.Create(tmppath + "odp.txt"));
 
-                // GetBytes never writes a byte-order mark, even with UTF8Encoding(true), so b
-                // holds exactly i bytes.
-                byte[] b = new System.Text.UTF8Encoding(true).GetBytes(x);
-                a.Write(b, 0, i);
-                a.Close();
+                // GetBytes never writes a byte-order mark, even with UTF8Encoding(true), so data
+                // holds exactly byteCount bytes.
+                byte[] data = new System.Text.UTF8Encoding(true).GetBytes(text);
+                fs.Write(data, 0, byteCount);
+                fs.Close();
                 return 0;
             }
             catch (Exception f)
@@ -114,25 +114,25 @@ namespace SelvaVo
                 aes256.Mode = System.Security.Cryptography.CipherMode.CBC;
                 aes256.Padding = PaddingMode.PKCS7;
                 aes256.GenerateIV();
-                String A3MacAlgorithmTransform_Base64_PrivateInit_IV = Convert.ToBase64String(aes256.IV);
+                String ivBase64 = Convert.ToBase64String(aes256.IV);
                 aes256.GenerateKey();
                 String AesKey = Convert.ToBase64String(aes256.Key);
 
                 long uploadFileLength;
-                byte[] encryptedPackageIV;
+                byte[] encryptedKey;
                 SHA256 sha256Hash = SHA256Managed.Create();
-                byte[] hashEncryptedPackageIV;
+                byte[] jpkHash;
                 // SHA-256 hash and length of the uncompressed jpk.xml. They later fill the first
                 // HashValue and ContentLength.
                 FileStream file = System.IO.File.Open(tmppath + "jpk.xml", System.IO.FileMode.Open);
                 file.Position = 0;
-                hashEncryptedPackageIV = sha256Hash.ComputeHash(file);
-                long uuFH = file.Length;
+                jpkHash = sha256Hash.ComputeHash(file);
+                long jpkLength = file.Length;
 
                 file.Close();
 
                 // Its public key wraps the AES key below.
-                System.Security.Cryptography.X509Certificates.X509Certificate2 aCert =
+                System.Security.Cryptography.X509Certificates.X509Certificate2 gatewayCert =
                     new X509Certificate2("3af5843ae11db6d94edf0ea502b5cd1a.pem");
 
                 //wybor certyfikatu do podpisu dokumetu
@@ -236,16 +236,16 @@ namespace SelvaVo
                 AddLogDoPliku(DateTime.Now.ToString(), "JPK.exe - myCert - " + myCert);
 
 
-                // The cast needs aCert to hold an RSA key. Passing false to Encrypt selects PKCS#1
+                // The cast needs gatewayCert to hold an RSA key. Passing false to Encrypt selects PKCS#1
                 // v1.5 padding. A 2048-bit key, for example, gives 256 bytes, which is 344 base64
                 // characters.
-                RSACryptoServiceProvider keyPair =
-                    (RSACryptoServiceProvider)aCert.PublicKey.Key;
+                RSACryptoServiceProvider gatewayKey =
+                    (RSACryptoServiceProvider)gatewayCert.PublicKey.Key;
 
 
                 //Certyfikat podczas szyfrowania wygenerowany wczesniej klucz szyfrujacy kluczem publicznym wystawcy certyfikatu
-                encryptedPackageIV = keyPair.Encrypt(aes256.Key, false);
-                String sEncryptedPackageIV = Convert.ToBase64String(encryptedPackageIV);
+                encryptedKey = gatewayKey.Encrypt(aes256.Key, false);
+                String encryptedKeyBase64 = Convert.ToBase64String(encryptedKey);
 
 
 
@@ -287,7 +287,7 @@ namespace SelvaVo
                 fs.Close();
 
                 //policzenie hashy do kolejnych wysylanych plikow
-                String sEncryptedDataIV;
+                String encryptedFileHashBase64;
 
                 using (MD5 md5Hash = MD5.Create())
                 {
@@ -296,7 +296,7 @@ namespace SelvaVo
                         FileStream inputStreamFileAfterEncryption = new FileStream(tmppath + "jpk.xml.zip.aes", FileMode.Open);
                         // MD5 of the encrypted file is 16 bytes, or 24 base64 characters. It fills
                         // the second HashValue.
-                        sEncryptedDataIV = Convert.ToBase64String(md5Hash.ComputeHash(inputStreamFileAfterEncryption));
+                        encryptedFileHashBase64 = Convert.ToBase64String(md5Hash.ComputeHash(inputStreamFileAfterEncryption));
                         inputStreamFileAfterEncryption.Close();
                     }
                 }
@@ -326,13 +326,13 @@ namespace SelvaVo
                 // second), IV, two ContentLength elements (the length of jpk.xml first, of the
                 // encrypted file second) and FormCode with two attributes. If any is missing,
                 // the call throws and the method returns null.
-                initUploadDoc.GetElementsByTagName("EncryptionKey")[0].InnerText = sEncryptedPackageIV; //wstawienie jednego z parametrow
-                initUploadDoc.GetElementsByTagName("HashValue")[0].InnerText = Convert.ToBase64String(hashEncryptedPackageIV); //wstawienie jednego z parametrow
-                initUploadDoc.GetElementsByTagName("HashValue")[1].InnerText = sEncryptedDataIV; //wstawienie jednego z parametrow
-                initUploadDoc.GetElementsByTagName("IV")[0].InnerText = A3MacAlgorithmTransform_Base64_PrivateInit_IV; //wstawienie jednego z parametrow
+                initUploadDoc.GetElementsByTagName("EncryptionKey")[0].InnerText = encryptedKeyBase64; //wstawienie jednego z parametrow
+                initUploadDoc.GetElementsByTagName("HashValue")[0].InnerText = Convert.ToBase64String(jpkHash); //wstawienie jednego z parametrow
+                initUploadDoc.GetElementsByTagName("HashValue")[1].InnerText = encryptedFileHashBase64; //wstawienie jednego z parametrow
+                initUploadDoc.GetElementsByTagName("IV")[0].InnerText = ivBase64; //wstawienie jednego z parametrow
 
                 //Wazna informacja
-                initUploadDoc.GetElementsByTagName("ContentLength")[0].InnerText = uuFH.ToString();
+                initUploadDoc.GetElementsByTagName("ContentLength")[0].InnerText = jpkLength.ToString();
                 initUploadDoc.GetElementsByTagName("ContentLength")[1].InnerText = new FileInfo(tmppath + "jpk.xml.zip.aes").Length.ToString();
 
                 //stworzenie drzewa dokumentu, by moc wyciagnac z niego parametrry
@@ -381,10 +381,10 @@ namespace SelvaVo
                 {
                     resp = PostXMLData2(gateway, xmldata);
                 }
-                catch (Exception eeeeee)
+                catch (Exception ex)
                 {
-                    AddLogDoPliku(DateTime.Now.ToString(), "Błąd bramki. " + eeeeee.ToString());
-                    return "Błąd bramki" + eeeeee.ToString();
+                    AddLogDoPliku(DateTime.Now.ToString(), "Błąd bramki. " + ex.ToString());
+                    return "Błąd bramki" + ex.ToString();
                 }
                 return resp;
             }
