@@ -231,9 +231,6 @@ namespace RSV232
                 else if(str.Contains("#R"))
                 {
                     System.Windows.Forms.MessageBox.Show("Połączono poprawnie do drukarki.", "Połączenie z drukarką fiskalną", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
-                    // This list is local and discarded when the branch ends.
-                    List<Track> tracks = new List<Track>();
-                    tracks.Add(new Track { isPrinter = true });
                 }
                 else if(str.Contains("vatget"))
                 {

@@ -412,11 +412,9 @@ namespace RSV232
         public string ConvertStringToHex(string asciiString)
         {
             string hex = "";
-            string value = asciiString;
-            foreach (char c in value)
+            foreach (char c in asciiString)
             {
-                int tmp = c;
-                hex += String.Format("{0:x2}", (uint)System.Convert.ToUInt32(tmp.ToString()));
+                hex += String.Format("{0:x2}", (int)c);
             }
             return hex;
 
@@ -464,7 +462,6 @@ namespace RSV232
         }
         private void log_TextChanged(object sender, EventArgs e)
         {
-            RichTextBox textbox = (RichTextBox)sender;
 
         }
 
@@ -615,11 +612,8 @@ namespace RSV232
         }
         public void SetDefVat(string[] text)
         {
-            List<Track> vatList = new List<Track>();
-
             for (int i = 7; i >= 0; i--)
             {
-                vatList.Add(new Track { vat = text[i] });
                 if (text[i] == "100.00" || text[i] == "100,00" || text[i] == "100") text[i] = "zwolniona"; else if (text[i] == "101.00" || text[i] == "101,00" || text[i] == "101") text[i] = "nieaktywna"; ;
             }
             vat1.Text = text[1];
@@ -637,7 +631,7 @@ namespace RSV232
 
             if (chkStartUp.Checked)
             {
-                key.SetValue(name, "\"" + Application.ExecutablePath.ToString().ToString() + "\" /t");
+                key.SetValue(name, "\"" + Application.ExecutablePath + "\" /t");
                 Settings.Default["StartApp"] = "true";
                 Settings.Default.Save();
             }
@@ -658,8 +652,7 @@ namespace RSV232
         private void button2_Click(object sender, EventArgs e)
         {
             sprawdzPorty();
-            string liczba = comboBox1.Items.Count.ToString();
-            if (liczba == "0")
+            if (comboBox1.Items.Count == 0)
             {
                 MessageBox.Show("Nie wykryto żadnych urządzeń COM lub COM emulator. Sprawdź czy drukarka jest poprawnie podłączona do komputera.", "Błąd portu", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
@@ -667,7 +660,6 @@ namespace RSV232
         private void sprawdzPorty()
         {
             comboBox1.Items.Clear();
-            string liczba = comboBox1.Items.Count.ToString();
             String[] listaPortow = SerialPort.GetPortNames();
             Console.WriteLine("Dostępna liczba portów: " + listaPortow.Length);
 
@@ -687,7 +679,6 @@ namespace RSV232
                 if (Type.GetType("Mono.Runtime") == null) mySerialPort.DiscardNull = true; //Mono nie obsługuje DiscardNull (NotImplementedException)
                 mySerialPort.DtrEnable = true;
                 mySerialPort.RtsEnable = true;
-                var win1250 = new MazoviaEncoding();
                 try
                 {
                     if (Type.GetType("Mono.Runtime") == null) mySerialPort.DiscardNull = true; //Mono nie obsługuje DiscardNull (NotImplementedException)
@@ -711,7 +702,6 @@ namespace RSV232
                     mySerialPort.Write("\u0007");
                     InnovaDF1 innova = new InnovaDF1();
                     if (Settings.Default["ignoreErrors"].ToString() == "true") innova.InnovaDF1Write("3#e", mySerialPort, false);
-                    string hexValue = ConvertStringToHex("255");
                 }
 
                 comboBox1.Items.AddRange(listaPortow);
@@ -739,14 +729,11 @@ namespace RSV232
             string port = Settings.Default["ServerPort"].ToString();
             WebSocketServer appServer = new WebSocketServer();
 
-            int port_test = Int32.Parse(port);
-            int port_babel = port_test;
-
             appServer.Stop();
-            appServer.Setup(port_test);
+            appServer.Setup(Int32.Parse(port));
             appServer.NewMessageReceived += new SessionHandler<WebSocketSession, string>(appServer_NewMessageReceived);
             appServer.Start();
-            porttext.Text = Settings.Default["ServerPort"].ToString();
+            porttext.Text = port;
 
         }
 
@@ -759,7 +746,6 @@ namespace RSV232
                 return;
             }
             InnovaDF1 innova = new InnovaDF1();
-            string ciag_komenda = "";
             string sekwencja = "";
             List<Track> trackList = new List<Track>();
             if (vat1.TextLength > 0)

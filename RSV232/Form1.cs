@@ -68,7 +68,6 @@ namespace RSV232
                 string aesIv64 = Convert.ToBase64String(aesEncryption.IV);
                 aesEncryption.GenerateKey();
 
-                long length;
                 byte[] encryptedData;
                 SHA256 shaM = SHA256.Create();
                 byte[] hash;
@@ -85,7 +84,6 @@ namespace RSV232
                     return null;   //no certificate found
 
 
-                X509Certificate2 certificate = new X509Certificate2("PRODUKCJA3802d1e094e5d51c35e745f9a559eb5d.pem"); //publiczny
                 RSACryptoServiceProvider rsaProvider = (RSACryptoServiceProvider)certificate.PublicKey.Key;
                 encryptedData = rsaProvider.Encrypt(aesEncryption.Key, false);
                 string encryptedData_key = Convert.ToBase64String(encryptedData);
@@ -99,11 +97,6 @@ namespace RSV232
                     zip.PutNextEntry(Path.GetFileName(tempFilePath + "jpk.xml"));
                     fsIn.CopyTo(zip);
                     AddLogDoPliku(DateTime.Now.ToString(), "JPK - ZIP zrobiony - " + tempFilePath + "jpk.xml.zip");
-                }
-
-                using (FileStream fs = new FileStream(tempFilePath + "jpk.xml.zip", FileMode.Open, FileAccess.Read))
-                {
-                    length = fs.Length;
                 }
 
                 FileStream outFStream = new FileStream(tempFilePath + "jpk.xml.zip.aes", FileMode.Create);
@@ -218,7 +211,7 @@ namespace RSV232
             {
                 initUploadRes_ref = JObject.Parse(odpInStr);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 WindowState = FormWindowState.Minimized;
                 Show();
@@ -246,8 +239,7 @@ namespace RSV232
             JArray headerArray_ref = (JArray)dataArray_ref[0]["HeaderList"];
             sendBlob(dataArray_ref[0]["Url"].ToString(), dataArray_ref[0]["FileName"].ToString(), headerArray_ref[0]["Value"].ToString());
 
-            string urlfinishupolad = JpkURLFinishUpload;
-            string getfinishuploadresp = PostFinishUpload(urlfinishupolad, initUploadRes_ref["ReferenceNumber"].ToString(), dataArray_ref[0]["BlobName"].ToString());
+            PostFinishUpload(JpkURLFinishUpload, initUploadRes_ref["ReferenceNumber"].ToString(), dataArray_ref[0]["BlobName"].ToString());
 
             deleteFiles("jpk");
 
@@ -260,17 +252,7 @@ namespace RSV232
         */
         public string[] getDocumentSign(string czesci)
         {
-            string encryptedSignedXml_base64 = null;
-            encryptedSignedXml_base64 = setCryptFile(czesci, "$d");
-            string return_context = null;
-            try
-            {
-                return_context = encryptedSignedXml_base64;
-            }
-            catch (Exception)
-            {
-                return_context = null;
-            }
+            string return_context = setCryptFile(czesci, "$d");
 
             if (return_context == null)
             {
@@ -620,7 +602,7 @@ namespace RSV232
             {
                 initUploadRes_ref = JObject.Parse(odpInStr);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 WindowState = FormWindowState.Minimized;
                 Show();
@@ -648,8 +630,7 @@ namespace RSV232
             JArray headerArray_ref = (JArray)dataArray_ref[0]["HeaderList"];
             sendBlob(dataArray_ref[0]["Url"].ToString(), dataArray_ref[0]["FileName"].ToString(), headerArray_ref[0]["Value"].ToString());
 
-            string urlfinishupolad = JpkURLFinishUpload;
-            string getfinishuploadresp = PostFinishUpload(urlfinishupolad, initUploadRes_ref["ReferenceNumber"].ToString(), dataArray_ref[0]["BlobName"].ToString());
+            PostFinishUpload(JpkURLFinishUpload, initUploadRes_ref["ReferenceNumber"].ToString(), dataArray_ref[0]["BlobName"].ToString());
 
             return new string[] { "send", "ID" + initUploadRes_ref["ReferenceNumber"].ToString() };
 

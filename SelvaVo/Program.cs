@@ -83,12 +83,10 @@ namespace SelvaVo
                 aesprov.GenerateIV();
                 string IV_BASE_64 = Convert.ToBase64String(aesprov.IV);
                 aesprov.GenerateKey();
-                string SymetricEncryptionKeyBase64 = Convert.ToBase64String(aesprov.Key);
 
                 FileStream fsOut;
                 CryptoStream cs;
                 FileStream fsInput;
-                long ilosc;
 
                 SHA256 sha256 = SHA256.Create();
                 byte[] jpkHash;
@@ -108,7 +106,6 @@ namespace SelvaVo
                 X509Store store = new X509Store();
                 store.Open(OpenFlags.ReadOnly);
                 X509Certificate2Collection col = store.Certificates;
-                X509Certificate2Collection connectedTokenCerts = col.Find(X509FindType.FindByTimeValid, System.DateTime.Now, true);
                 X509Certificate2Collection fillteredCerts = col.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.NonRepudiation, true);
                 X509Certificate2Collection fillteredCerts1 = col.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.NonRepudiation, true);
 
@@ -183,11 +180,6 @@ namespace SelvaVo
                     zipStream.EnableZip64 = Zip64Option.AsNecessary;
                     zipStream.PutNextEntry(Path.GetFileName(path + "jpk.xml"));
                     src.CopyTo(zipStream);
-                }
-
-                using (FileStream a = new FileStream(path + "jpk.xml.zip", FileMode.Open, FileAccess.Read))
-                {
-                    ilosc = a.Length;
                 }
 
                  fsOut = new FileStream(path + "jpk.xml.zip.aes", FileMode.Create);
@@ -294,7 +286,6 @@ namespace SelvaVo
         public static string SignXmlWithCertificateXADES(System.Xml.XmlDocument Document, X509Certificate2 cert)
         {
 
-            XmlDsigEnvelopedSignatureTransform env = new XmlDsigEnvelopedSignatureTransform();
             Reference reference = new Reference();
             // PrivateKey must be an RSACryptoServiceProvider. Other key types throw here, and this
             // happens before the null check on cert below.
@@ -362,9 +353,6 @@ namespace SelvaVo
 
                 XmlElement signatureElement = signedXml.GetXml();
 
-                XmlDocument docToSav = new XmlDocument();
-                docToSav.AppendChild(docToSav.CreateElement("Envelope"));
-                docToSav.DocumentElement.AppendChild(docToSav.ImportNode(signatureElement, true));
                 // The signature is computed first and then appended under the root. The enveloped
                 // transform lets it sit inside the signed content.
                 Document.DocumentElement.AppendChild(Document.ImportNode(signatureElement, true));

@@ -63,7 +63,7 @@ namespace SelvaVo
                 Console.WriteLine("Zapisuje plik : " + tmppath + "odp.txt");
                 AddLogDoPliku(DateTime.Now.ToString(), "Zapisuje plik : " + tmppath + "odp.txt");
                 // File.Create truncates an existing odp.txt, so only the latest reply is kept.
-                FileStream fs = (File.Create(tmppath + "odp.txt"));
+                FileStream fs = File.Create(tmppath + "odp.txt");
 
                 // GetBytes never writes a byte-order mark, even with UTF8Encoding(true), so data
                 // holds exactly byteCount bytes.
@@ -72,7 +72,7 @@ namespace SelvaVo
                 fs.Close();
                 return 0;
             }
-            catch (Exception f)
+            catch (Exception)
             {
                 Console.WriteLine("Wystąpił błąd, skontaktuj się z obsługą techniczną Renririo");
                 return 1;
@@ -116,9 +116,7 @@ namespace SelvaVo
                 aes256.GenerateIV();
                 String ivBase64 = Convert.ToBase64String(aes256.IV);
                 aes256.GenerateKey();
-                String AesKey = Convert.ToBase64String(aes256.Key);
 
-                long uploadFileLength;
                 byte[] encryptedKey;
                 SHA256 sha256Hash = SHA256Managed.Create();
                 byte[] jpkHash;
@@ -142,11 +140,6 @@ namespace SelvaVo
                 store.Open(OpenFlags.ReadOnly);
 
                 X509Certificate2Collection certCollection = store.Certificates;
-
-                X509Certificate2Collection collectionValid =
-                                            certCollection.Find(X509FindType.FindByTimeValid,
-                                                                DateTime.Now,
-                                                                true);
 
                 // With validOnly set to true, only certificates that are currently valid and whose
                 // chain validates are kept.
@@ -172,7 +165,7 @@ namespace SelvaVo
                     // The flag file is deleted whatever it holds, so the choice lasts for one run.
                     if (File.ReadAllText(tmppath + "certyfikatyAll.txt") == "True")
                     {
-                        collection = (X509Certificate2Collection)(certCollection);
+                        collection = certCollection;
                     }
 
                     File.Delete(tmppath + "certyfikatyAll.txt");
@@ -261,11 +254,6 @@ namespace SelvaVo
                     compressionStream.PutNextEntry(Path.GetFileName(tmppath + "jpk.xml"));
                     inputFile.CopyTo(compressionStream);
                     AddLogDoPliku(DateTime.Now.ToString(), "JPK.exe - ZIP zrobiony - " + tmppath + "jpk.xml.zip");
-                }
-
-                using (FileStream inputStreamFileCompress = new FileStream(tmppath + "jpk.xml.zip", FileMode.Open, FileAccess.Read))
-                {
-                    uploadFileLength = inputStreamFileCompress.Length;
                 }
 
                 //Szyfrowanie pliku "jpk.xml.zip"
@@ -402,7 +390,6 @@ namespace SelvaVo
         //Podpisanie dokumentu w formacie XAdES
         public static string SignXmlWithCertificateXADES(XmlDocument Document, X509Certificate2 cert)
         {
-            XmlDsigEnvelopedSignatureTransform env = new XmlDsigEnvelopedSignatureTransform();
             Reference reference = new Reference();
             // The certificate needs an RSA private key that can be cast to
             // RSACryptoServiceProvider, otherwise this line throws.
@@ -431,7 +418,7 @@ namespace SelvaVo
                 KeyInfo keyinfo = new KeyInfo();
                 keyinfo.AddClause(new KeyInfoX509Data(cert));
                 // KeyInfo carries both the certificate and its bare RSA public key.
-                keyinfo.AddClause(new RSAKeyValue((RSA)csp));
+                keyinfo.AddClause(new RSAKeyValue(csp));
 
                 signedXml.KeyInfo = keyinfo;
 
@@ -478,10 +465,6 @@ namespace SelvaVo
                 }
 
                 XmlElement signatureElement = signedXml.GetXml();
-                XmlDocument doc = new XmlDocument();
-                doc.AppendChild(doc.CreateElement("Envelope"));
-                doc.DocumentElement.AppendChild(doc.ImportNode(signatureElement, true));
-
 
                 // The signature becomes the last child of the root element. A copy is saved as
                 // InitUpload.xml.xades in the temp folder.
